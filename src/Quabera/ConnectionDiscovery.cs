@@ -147,6 +147,7 @@ namespace Quabera
         protected override List<Device> SearchUsb()
         {
             List<Device> devices = new List<Device>();
+            if (!Directory.Exists("/sys/bus/usb/devices")) return devices;
 
             var usbDeviceDirs = Directory.GetDirectories("/sys/bus/usb/devices");
 
@@ -169,6 +170,7 @@ namespace Quabera
 
                 reader.Close();
                 file.Close();
+                if (!File.Exists(usbDeviceDir + "/serial")) continue;
 
                 file = File.OpenRead(usbDeviceDir + "/serial");
                 reader = new StreamReader(file);
@@ -184,6 +186,7 @@ namespace Quabera
                 string baseDir = usbDeviceDir.Substring(usbDeviceDir.LastIndexOf(Path.DirectorySeparatorChar)+1);
                 // The tty node lives under interface 1.0. A device is listed only when exactly one
                 // tty exists there.
+                if (!Directory.Exists(usbDeviceDir + "/" + baseDir + ":1.0/tty")) continue;
                 var ttydirs = Directory.GetDirectories(usbDeviceDir + "/" + baseDir + ":1.0/tty");
                 if (ttydirs.Length != 1)
                     continue;

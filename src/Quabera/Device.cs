@@ -67,7 +67,7 @@ namespace Quabera
             if (Name != null)
             {
                 ret.Append(Name + "\t");
-                if (Type != ConnectionType.None)
+                if (Type != ConnectionType.Unknown)
                 {
                     ret.Append(" [" + Type.ToString() + "]\t");
                 }

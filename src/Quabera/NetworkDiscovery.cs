@@ -61,7 +61,7 @@ namespace Quabera
 
         private Thread StartSearch()
         {
-	        IPEndPoint ipEndPoint = new IPEndPoint(IPAddress.Parse(MULTICAST_IP), MULTICAST_PORT);
+	        IPEndPoint ipEndPoint = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("QUABERA_DISCOVERY_ADDRESS") ?? MULTICAST_IP), MULTICAST_PORT);
             EndPoint remoteEP = ipEndPoint;
             
             // The probe is sent twice back to back, so a single lost datagram does not hide every

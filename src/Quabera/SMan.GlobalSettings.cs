@@ -307,7 +307,10 @@ namespace Quabera
         Default = 0,
         AssumeSelected = 1,
         DetectCurrent = 2,
-        FindFastest = 3
+        FindFastest = 3,
+        NoInit = Default,
+        Auto = FindFastest,
+        DeviceDefaultImplClassBased = FindFastest
     }
 
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace Quabera
 {
-    public struct SerialNumber
+    public class SerialNumber
     {
         private byte _year;
         private byte _week;

@@ -37,7 +37,7 @@ namespace SMan
             this.statusLabel = new System.Windows.Forms.Label();
             this.flowLayoutPanelipAdr = new System.Windows.Forms.FlowLayoutPanel();
             this.Label_IpAdr = new System.Windows.Forms.Label();
-            this.ButtonTextBoxIpAdr = new SMan.ButtonTextBox();
+            this.ButtonTextBoxIpAdr = new Quabera.ButtonTextBox();
             this.flowLayoutPanel1 = new System.Windows.Forms.FlowLayoutPanel();
             this.ButtonTerminal = new System.Windows.Forms.Button();
             this.ButtonAbort = new System.Windows.Forms.Button();
@@ -429,7 +429,7 @@ namespace SMan
         public System.Windows.Forms.CheckedListBox checkedListBoxInitStrategy;
         private System.Windows.Forms.FlowLayoutPanel flowLayoutPanelipAdr;
         private System.Windows.Forms.Label Label_IpAdr;
-        private ButtonTextBox ButtonTextBoxIpAdr;
+        private Quabera.ButtonTextBox ButtonTextBoxIpAdr;
         private System.Windows.Forms.Label ShowManualEnterIpAdr;
     }
 }

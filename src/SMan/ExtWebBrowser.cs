@@ -21,9 +21,9 @@ namespace SMan
         public ExtWebBrowser()
         {
             // Setting DocumentText first makes Document non-null, so OpenNew can be called on the
-            // next line.
+            // next line; without a browser engine (Mono) Document stays null and so does Htmldoc.
             DocumentText = " ";
-            Htmldoc = Document.OpenNew(true);
+            Htmldoc = Document?.OpenNew(true);
         }
         public HtmlElement AddHtmlElement(HtmlElement parent, string element, string InnerText, string[,] attribute)
         {

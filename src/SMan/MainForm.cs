@@ -96,8 +96,8 @@ namespace SMan
                     IAsyncResult result = socket.BeginConnect(reader.Device.Address, 80, null, null);
 
                     // WaitOne(1000, true) bounds the probe to one second so that a silent address
-                    // does not hang the start.
-                    bool success = result.AsyncWaitHandle.WaitOne(1000, true);
+                    // does not hang the start; it also ends on a refused connect, so Connected decides.
+                    bool success = result.AsyncWaitHandle.WaitOne(1000, true) && socket.Connected;
 
                     if (success)
                     {
@@ -1092,7 +1092,7 @@ namespace SMan
                             SL1.BackColor = Color.LightSteelBlue;
                             // SmartRead is resumed for every reader except a serial-port reader
                             // named "SLD1000".
-                            if ((reader.Device.ReaderType != ReaderType.SerialPort) || (reader.Device.ReaderType == ReaderType.SerialPort && reader.Name != "SLD1000")) SmartReadResume();
+                            if ((reader.Device.Type != ConnectionType.Serial) || (reader.Device.Type == ConnectionType.Serial && reader.Name != "SLD1000")) SmartReadResume();
                             // deviceInfo is read without a null check here. A null value throws,
                             // and the catch then falls back to terminal mode.
                             if (Regex.IsMatch(deviceInfo.Name, "(STK2720|STK2100|STK2300|STK2002|STK2010)"))  //! New Bluetooth devices needs local echo

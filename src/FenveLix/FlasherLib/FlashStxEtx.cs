@@ -318,7 +318,7 @@ namespace FenveLix.FlasherLib {
         /// finalizes the procedure that installs a new firmware
         /// </summary>
         /// <param name="userInitials">four letter user initials</param>
-        public StatusCode FinalizeFlash(string userInitials, bool isFactoryProgrammed) {
+        public StatusCode FinalizeFlash(string userInitials, bool isFactoryProgrammed = false) {
             string command = TalkToInterface ? "E026" : "E016";
 
             // The initials are forced to exactly 4 characters: "AB" becomes "AB  " and "ABCDE"

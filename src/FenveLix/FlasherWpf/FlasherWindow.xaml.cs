@@ -213,7 +213,7 @@ namespace FenveLix.FlasherWpf {
 
                         TurnOffAutoscan();
                     }
-                    catch (StxEtxException etx) when (etx.Code == StxEtxException.StxEtxError.Timeout && !retryOnError) {
+                    catch (TimeoutException) when (!retryOnError) {
                         Reader?.Close();
                         Reader = null;
                         NotifyErrorHandler(this, "The reader is not responding. Please replug the the power supply and try to connect again.");

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using System.ComponentModel;
 
-namespace SMan
+namespace Quabera
 {
   /// <summary>
   /// Provides a textbox control with integrated button.

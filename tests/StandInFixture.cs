@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using DeviceStandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the device stand-in on 127.0.0.1 with the shipped reader data, and points network
+    /// discovery at this machine.
+    /// </summary>
+    public sealed class StandInFixture : IDisposable
+    {
+        public static readonly string DataFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "reader.txt");
+        private readonly StandIn _standIn = new StandIn(DataFile);
+
+        public StandInFixture()
+        {
+            Environment.SetEnvironmentVariable("QUABERA_DISCOVERY_ADDRESS", "127.0.0.1");
+            _standIn.Start();
+        }
+
+        public void Dispose()
+        {
+            _standIn.Stop();
+        }
+    }
+
+    [CollectionDefinition("stand-in")]
+    public class StandInCollection : ICollectionFixture<StandInFixture> { }
+}
