@@ -63,9 +63,9 @@ namespace Quabera
 Justification = "This behavior is used by well-known API")]
         public uint?[] ReadBlocks(int first, int length, Uid uid = null)
         {
-            // This first request addresses the tag by UID; a null uid throws here, unlike the
-            // other reads.
-            StxEtxDataResponse resp = (StxEtxDataResponse)_reader.StxEtxRequest("6A26" + uid.ToString());
+            // This first request selects the tag by UID; a null uid reads the tag selected already.
+            if (uid != null) _reader.StxEtxRequest("6A26" + uid.ToString());
+            StxEtxDataResponse resp;
             // First and length-1 are one hex digit each, so they only fit while both stay below
             // 16.
             resp = (StxEtxDataResponse)_reader.StxEtxRequest("4A10" + first.ToString("X1") + (length - 1).ToString("X1"));

@@ -908,7 +908,7 @@ namespace Quabera
         /// </summary>
         private void FillUiWithNetworkSettings(NetworkInterfaceConfig netConfig)
         {
-            if (netConfig.IsDhcp)
+            if (netConfig != null && netConfig.IsDhcp)
             {
                 this.DhcpRadioButton.Select();
             }

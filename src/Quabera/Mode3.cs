@@ -232,7 +232,7 @@ Justification = "The parameter does not fit the method")]
         /// Creates a Mode3 tag
         /// </summary>
         public Mode3Tag(Uid uid, Reader reader, ushort counter = 0, MuxStep mux = new MuxStep(), short strength = 0, byte sfr = 0)
-            : base(uid, TagType.Gen2, reader, counter, mux, strength, sfr) { }
+            : base(uid, TagType.Mode3, reader, counter, mux, strength, sfr) { }
 
         /// <summary>
         /// Reads one or more blocks from a specified bank.

@@ -15,9 +15,9 @@ namespace Quabera
         {
             _resp = resp;
             // The received checksum is taken as the response's last character, and the expected
-            // one is recomputed over the whole response.
+            // one is recomputed over the characters before it.
             _received = ((byte)resp.ToCharArray()[resp.Length - 1]);
-            _expected = (byte)Reader.Checksum(resp);
+            _expected = (byte)Reader.Checksum(resp.Substring(0, resp.Length - 1));
         }
 
         public string Response

@@ -17,7 +17,10 @@ namespace SMan
             ClientSize = new System.Drawing.Size(480, 320);
             _list.Columns.Add("Name", 200);
             _list.Columns.Add("Value", 260);
+            var close = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+            CancelButton = close;
             Controls.Add(_list);
+            Controls.Add(close);
         }
 
         public void AddData(List<string[]> rows)

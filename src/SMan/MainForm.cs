@@ -427,6 +427,7 @@ namespace SMan
         {
             HtmlElement vhtmltbody = null;
             BackgroundWorker worker = sender as BackgroundWorker;
+            bgWorkerWillTerminate = false;
 
             DateTime previousRxDate = DateTime.Now;
             DateTime lastCrDate = DateTime.Now;
@@ -444,9 +445,7 @@ namespace SMan
                 }
                 try
                 {
-                    // newcontent keeps its last value when no reader is connected. That is why the
-                    // empty check below depends on the previous pass.
-                    if (HaveConnectedReader) newcontent = reader.ReadExisting();
+                    newcontent = HaveConnectedReader ? reader.ReadExisting() : "";
                     if (newcontent != "")
                     {
                         rxbuffer += newcontent;
@@ -787,7 +786,7 @@ namespace SMan
         /// <summary>
         /// Consumes one escape sequence at the start of text and returns the rest. A cursor-home
         /// sequence is dropped. For clear-screen, everything up to the last clear-screen in the
-        /// text is dropped and both views are cleared. Otherwise the SGR codes up to the first "m"
+        /// text is dropped and both views are cleared. Otherwise the SGR codes of the sequence
         /// are applied to the current text style and colours.
         /// </summary>
         private string HandleESCseq(string text)
@@ -810,12 +809,13 @@ namespace SMan
                 return text;
             }
 
-            // Returns the text unchanged when no "m" is present. The caller then loops with the
-            // same text, so an unfinished sequence is kept until more data completes it.
-            int pos_of_m = text.IndexOf("m");
-            if (pos_of_m == -1) return text;
-
+            // A sequence ends at its final byte ('@' to '~'). Only SGR ("m") is applied; any other
+            // sequence, and an unfinished one, is dropped.
             int start = "\u001B[".Length;
+            int pos_of_m = start;
+            while (pos_of_m < text.Length && (text[pos_of_m] < '@' || text[pos_of_m] > '~')) pos_of_m++;
+            if (pos_of_m == text.Length || text[pos_of_m] != 'm') return text.Substring(Math.Min(pos_of_m + 1, text.Length));
+
             string code = text.Substring(start, pos_of_m - start);
             string[] codearray = code.Split(new char[] { ';' });
 
@@ -1825,6 +1825,7 @@ namespace SMan
                     }
                     if (HaveConnectedReader)
                     {
+                        StopBackgroundWorker();
                         reader.SmartRead.Suspend();
                         reader.StxEtxRequest("9101c");
 
@@ -1838,6 +1839,7 @@ namespace SMan
                     // The success message is shown even when no reader is connected and nothing
                     // was sent.
                     MessageBox.Show("Blacklist was successfully loaded into reader");
+                    if (HaveConnectedReader) bgWorker.RunWorkerAsync();
                 }
                 catch (System.IO.FileNotFoundException)
                 {
@@ -1855,11 +1857,13 @@ namespace SMan
         {
             if (HaveConnectedReader)
             {
+                StopBackgroundWorker();
                 reader.SmartRead.Suspend();
                 reader.StxEtxRequest("9101c");
                 reader.StxEtxRequest("9101s");
                 reader.SmartRead.Resume();
                 MessageBox.Show("Blacklist was successfully cleared");
+                bgWorker.RunWorkerAsync();
             }
         }
     }

@@ -120,6 +120,7 @@ namespace FenveLix.FlasherLib
 		{
 			// new connection (not adopting one) => reader init not performed, yet
 			originalDevice = reader.Device;
+			ConnectedReader = reader;
 			targetReader = new FlashStxEtx(reader);
 			reader.ReadTimeout = READER_RX_TIMEOUT;
 			isInterfaceBootFwRunning = false;

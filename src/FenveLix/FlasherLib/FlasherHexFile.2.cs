@@ -138,15 +138,14 @@ namespace FenveLix.FlasherLib
             int sum = 0;
             for (int i = 1; i < record.Length / 2; i++)
             {
-                sum += NumberUtil.StringToHex(record.Substring(i * 2, 2));
+                sum += int.Parse(record.Substring(i * 2, 2), NumberStyles.HexNumber);
                 sum &= 0xFF;
             }
             return (~sum) & 0xFF;
         }
 
         /// <summary>
-        /// Returns the index among S-type lines only, because X lines are not counted. That index
-        /// is then used directly into Lines.
+        /// Returns the index of the header's line in Lines, X lines included.
         /// </summary>
         private int FindPghdStart(int sx, long hdraddr)
         {
@@ -166,8 +165,8 @@ namespace FenveLix.FlasherLib
                             return lineNum;
                         }
                     }
-                    lineNum++;
                 }
+                lineNum++;
             }
             throw new FlashPageHeaderException("Page Header not found");
         }

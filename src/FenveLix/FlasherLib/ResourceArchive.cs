@@ -59,7 +59,7 @@ namespace FenveLix.FlasherLib
             {
                 ReadVersionInfo(archive);
             }
-            using (Stream fstream = new FileStream(filePath, FileMode.Open))
+            using (Stream fstream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 ReadContent(fstream);
             }
@@ -80,7 +80,7 @@ namespace FenveLix.FlasherLib
                 while ((line = reader.ReadLine()) != null)
                 {
                     string[] info = line.Split('=');
-                    versionInfo.UpdateInfo(info[0], info[1]);
+                    if (info.Length > 1) versionInfo.UpdateInfo(info[0], info[1]);
                 }
             }
         }

@@ -127,7 +127,7 @@ namespace FenveLix.FlasherWpf {
 
         private void PopulateReaderInfo() {
             DeviceInfo.DeviceName = Reader.Device.Name;
-            DeviceInfo.SerialNumber = Reader.Device.SerialNumber.ToFormattedString();
+            DeviceInfo.SerialNumber = Reader.Device.SerialNumber?.ToFormattedString() ?? "n/a";
         }
 
         private void PopulateInstalledFirmwareView() {

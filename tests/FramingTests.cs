@@ -1,0 +1,84 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Quabera;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// A peer on the readers' port that sends one crafted reply to each request, for the STX/ETX
+    /// error paths.
+    /// </summary>
+    [Collection("raw peer")]
+    public class FramingTests
+    {
+        private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+
+        private static string Frame(string lead, string data)
+        {
+            string frame = lead + "\u0002" + data + "\u0003";
+            char cs = (char)0;
+            foreach (char c in frame) cs ^= c;
+            return frame + cs;
+        }
+
+        /// <summary>
+        /// Opens a reader, without the init handshake, on a peer that answers with reply.
+        /// </summary>
+        private static Exception RequestWith(string reply)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 10001);
+            listener.Start();
+            var peer = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    var buffer = new byte[256];
+                    int n;
+                    while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        byte[] bytes = Latin1.GetBytes(Latin1.GetString(buffer, 0, n).Contains("\u0002") ? reply : "");
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+                }
+            });
+            peer.Start();
+            try
+            {
+                var reader = new Reader("127.0.0.1", InitStrategy.Default, false) { ReadTimeout = 1000 };
+                Exception error = Record.Exception(() => reader.StxEtxRequest("1019"));
+                reader.Close();
+                peer.Join();
+                return error;
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ErrorsOfTheReplyAreTold()
+        {
+            Assert.IsType<StxEtxNakException>(RequestWith("\u0015"));
+            Assert.IsType<StxEtxFramingException>(RequestWith("\u0002" + "1019" + "\u0003" + "x"));
+            var mismatch = Assert.IsType<StxEtxFunctionMismatchException>(RequestWith(Frame("\u0006", "1026")));
+            Assert.Equal(0x1019, mismatch.Expected);
+            var error = Assert.IsType<StxEtxException>(RequestWith(Frame("\u0016", "101908")));
+            Assert.Equal(StxEtxError.DeviceNotReady, error.Code);
+        }
+
+        [Fact]
+        public void ChecksumErrorTellsTheChecksumExpected()
+        {
+            string good = Frame("\u0006", "101926150042");
+            char expected = good[good.Length - 1];
+            var error = Assert.IsType<StxEtxChecksumException>(RequestWith(good.Substring(0, good.Length - 1) + (char)(expected ^ 0x55)));
+            Assert.Equal((byte)expected, error.Expected);
+        }
+    }
+}
