@@ -41,9 +41,46 @@ namespace Tests
             return new Ui(form => { form.DialogResult = result; return true; });
         }
 
+        /// <summary>
+        /// The text of a message box, null for any other form.
+        /// </summary>
+        public static string MessageText(Form form)
+        {
+            var field = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            return (string)field?.GetValue(form);
+        }
+
+        /// <summary>
+        /// Types the path into a file dialog and presses its Save or Open button; false for any
+        /// other form.
+        /// </summary>
+        public static bool ChooseFile(Form form, string path)
+        {
+            var name = form.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+            if (name == null) return false;
+            name.Text = path;
+            form.Controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+            return true;
+        }
+
+        /// <summary>
+        /// Runs the message loop until the condition holds or the time passes.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition, double seconds = 10)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return condition();
+        }
+
         public static T Get<T>(object target, string field)
         {
-            return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+            object value = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)?.GetValue(target);
+            return value == null ? default(T) : (T)value;
         }
 
         public static object Call(object target, string method, params object[] args)
