@@ -221,7 +221,13 @@ namespace Tests
             MainForm main = Connect();
             string list = Path.GetTempFileName();
             File.WriteAllLines(list, new[] { "E2003412B802011630001234", "E2003412B802011630005678" });
-            using (new Ui(form => Ui.ChooseFile(form, list) || Answer(form)))
+            var worker = Ui.Get<System.ComponentModel.BackgroundWorker>(main, "bgWorker");
+            var terminalReadsDuringRequests = new List<bool>();
+            using (new Ui(form =>
+            {
+                if (Ui.MessageText(form) != null) terminalReadsDuringRequests.Add(worker.IsBusy);
+                return Ui.ChooseFile(form, list) || Answer(form);
+            }))
             {
                 Ui.Call(main, "importBlacklistToolStripMenuItem_Click", null, EventArgs.Empty);
                 Ui.WaitFor(() => false, 1);
@@ -230,7 +236,8 @@ namespace Tests
                 Ui.Call(main, "importBlacklistToolStripMenuItem_Click", null, EventArgs.Empty);
             }
             Assert.Equal(new[] { "Blacklist was successfully loaded into reader", "Blacklist was successfully cleared", "At least one UID contains invalid characters" }, _messages);
-            Assert.True(Ui.WaitFor(() => Ui.Get<System.ComponentModel.BackgroundWorker>(main, "bgWorker").IsBusy));
+            Assert.Equal(new[] { false, false }, terminalReadsDuringRequests.Take(2));
+            Assert.True(Ui.WaitFor(() => worker.IsBusy));
             Close(main);
         }
 
