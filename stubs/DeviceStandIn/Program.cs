@@ -4,7 +4,8 @@
 //  - TCP 127.0.0.1:10001 (the readers' port): each STX/ETX request gets ACK STX reply ETX and
 //    the XOR checksum, the reply taken from a data file in the simulator's format
 //    (COMMAND<TAB>REPLY, keys in upper case). A key ending in "*" answers every command that
-//    starts with the rest of it. A reply of several frames separates them by "~~".
+//    starts with the rest of it. A reply of several frames separates them by "~~"; replies
+//    separated by "||" answer the command's repeated requests in turn.
 //    An unknown command gets SYN STX, its code and error 03, as the SimulatorConnection answers.
 //    Bytes outside a frame are keys of the reader's text menu: Ctrl-X sends the menu, ESC is
 //    ignored, any other key gets a plain page.
@@ -35,6 +36,7 @@ namespace DeviceStandIn
                             "\r\n>";
 
         readonly Dictionary<string, string> _replies = new Dictionary<string, string>();
+        readonly Dictionary<string, int> _turns = new Dictionary<string, int>();
         readonly string _name;
         TcpListener _listener;
         UdpClient _udp;
@@ -132,6 +134,11 @@ namespace DeviceStandIn
             }
             if (reply == null)
                 return Frame(SYN, key.Substring(0, Math.Min(4, key.Length)) + "03");
+            string[] turns = reply.Split(new[] { "||" }, StringSplitOptions.None);
+            int turn;
+            _turns.TryGetValue(key, out turn);
+            _turns[key] = turn + 1;
+            reply = turns[turn % turns.Length];
             var result = new StringBuilder();
             foreach (string part in reply.Split(new[] { "~~" }, StringSplitOptions.None))
                 result.Append(Frame(ACK, part));

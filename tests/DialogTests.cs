@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Windows.Forms;
+using FenveLix;
+using LibBtBase;
+using Quabera;
+using SMan;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The connector, the settings dialogs and the pickers, as their programs open them.
+    /// </summary>
+    [Collection("stand-in")]
+    public class DialogTests
+    {
+        private readonly List<string> _messages = new List<string>();
+
+        private bool Confirm(Form form)
+        {
+            if (Ui.MessageText(form) == null) return false;
+            _messages.Add(Ui.MessageText(form));
+            form.DialogResult = DialogResult.Yes;
+            return true;
+        }
+
+        /// <summary>
+        /// Presses the given connector button once discovery lists the stand-in.
+        /// </summary>
+        private static Func<Form, bool> Press(string button)
+        {
+            return form =>
+            {
+                var list = Ui.Get<ListBox>(form, "ReaderList");
+                var standIn = list?.Items.Cast<Device>().FirstOrDefault(d => IPAddress.Loopback.Equals(d.Address));
+                if (standIn == null || !Ui.Get<FlowLayoutPanel>(form, "flowLayoutPanel1").Enabled) return false;
+                list.SelectedItem = standIn;
+                Ui.Get<Button>(form, button).PerformClick();
+                return true;
+            };
+        }
+
+        private static Reader Connector(string button, ref DialogResult result, ref StxEtxError error, GlobalSettings settings)
+        {
+            var type = ConnectionType.Unknown;
+            Device device = null;
+            using (new Ui(Press(button)))
+                return UiUtil.DisplayConnector(ref type, ref settings, ref device, ref error, ref result, false, true, true, true, null);
+        }
+
+        [Fact]
+        public void ConnectorOpensForConnectAndTerminalAndNothingOnCancel()
+        {
+            var result = DialogResult.None;
+            var error = StxEtxError.None;
+            var settings = new GlobalSettings { initStrategy = InitStrategy.DetectCurrent };
+            Reader reader = Connector("ButtonConnect", ref result, ref error, settings);
+            Assert.Equal(DialogResult.OK, result);
+            Assert.Equal("SIR5000", reader.Name);
+            Assert.False(reader.NoInit);
+            Assert.Equal(StxEtxError.None, error);
+            reader.Close();
+
+            reader = Connector("ButtonTerminal", ref result, ref error, settings);
+            Assert.Equal(DialogResult.Yes, result);
+            Assert.True(reader.NoInit && reader.IsConnected);
+            reader.Close();
+
+            Assert.Null(Connector("ButtonCancel", ref result, ref error, settings));
+            Assert.Equal(DialogResult.Cancel, result);
+        }
+
+        [Fact]
+        public void SettingsAreKeptBetweenRuns()
+        {
+            string app = "Test" + Guid.NewGuid().ToString("N");
+            Assert.Equal(InitStrategy.AssumeSelected, UiUtil.LoadGlobalSettings(app, InitStrategy.AssumeSelected, true).initStrategy);
+            UiUtil.SaveGlobalSettings(new GlobalSettings { initStrategy = InitStrategy.DetectCurrent, Baudrate = 57600, DiscoverSerial = false }, app);
+            GlobalSettings loaded = UiUtil.LoadGlobalSettings(app, InitStrategy.AssumeSelected, true);
+            Assert.Equal(InitStrategy.DetectCurrent, loaded.initStrategy);
+            Assert.Equal(57600, loaded.Baudrate);
+            Assert.False(loaded.DiscoverSerial);
+        }
+
+        [Fact]
+        public void InterfaceSettingsAreShownCommittedAndTheReaderComesBack()
+        {
+            var settings = new GlobalSettings();
+            var device = Reader.GetTcpIpPorts().Single(d => IPAddress.Loopback.Equals(d.Address));
+            var reader = new Reader(device);
+            var shown = new List<string>();
+            using (new Ui(form =>
+            {
+                if (!(form is InterfaceForm) || !form.Visible) return Confirm(form);
+                if (shown.Count > 0) return false;
+                foreach (string box in new[] { "IPTextBox", "NetmaskTextBox", "GatewayTextBox", "PortTextBox" })
+                    shown.Add(Ui.Get<TextBox>(form, box).Text);
+                typeof(InterfaceForm).GetMethod("FillUiWithNetworkSettings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(NetworkInterfaceConfig) }, null).Invoke(form, new object[] { null });
+                Ui.Get<Button>(form, "OkButton").PerformClick();
+                return true;
+            }))
+            {
+                Assert.Equal(DialogResult.OK, InterfaceForm.ShowDialogAndUpdateReader(ref settings, ref reader, ref device));
+            }
+            Assert.Equal(new[] { "192.168.1.50", "255.255.255.0", "192.168.1.1", "10001" }, shown);
+            Assert.True(reader.IsConnected);
+            reader.Close();
+        }
+
+        [Fact]
+        public void WlanIsScannedTestedAndSelected()
+        {
+            string data = Path.GetTempFileName();
+            File.WriteAllLines(data, File.ReadAllLines(StandInFixture.DataFile).Concat(new[] { "10A303LAB06SECRET\t10A3001C0A80164FFFFFF00C0A80101" }));
+            var reader = new Reader(new Device { Port = data, Type = ConnectionType.Usb });
+            var wlan = new WlanForm(reader);
+            bool tested = false;
+            using (new Ui(form =>
+            {
+                if (Confirm(form)) return true;
+                if (form != wlan || Ui.Get<ListBox>(form, "SsidListBox").Items.Count == 0) return false;
+                if (!tested)
+                {
+                    Ui.Get<ListBox>(form, "SsidListBox").SelectedItem = "lab";
+                    Ui.Get<TextBox>(form, "PasswordTextBox").Text = "secret";
+                    // the test opens a message box, so it runs after this answer
+                    form.BeginInvoke((MethodInvoker)Ui.Get<Button>(form, "TestConnectionButton").PerformClick);
+                    return tested = true;
+                }
+                if (_messages.Count == 0) return false;
+                Ui.Get<Button>(form, "OkButton").PerformClick();
+                return true;
+            }))
+            {
+                Assert.Equal(DialogResult.OK, wlan.ShowDialog());
+            }
+            Assert.Equal(new[] { "Successfull!" }, _messages);
+            Assert.Equal("lab", wlan.SelectedWlanSsid);
+            Assert.Equal("secret", wlan.WlanPassword);
+            Assert.Equal("192.168.1.100", wlan.NetworkInterfaceConfig.IpAddress.ToString());
+        }
+
+        [Fact]
+        public void ReaderSettingsAndAutoScanReadAndWriteTheirSettings()
+        {
+            var reader = new Reader("127.0.0.1");
+            var values = new List<decimal>();
+            using (new Ui(form =>
+            {
+                if (!(form is SettingsDialog)) return false;
+                var fields = form.Controls[0].Controls.OfType<NumericUpDown>().ToList();
+                values.AddRange(fields.Select(f => f.Value));
+                fields[0].Value = 7;
+                form.AcceptButton.PerformClick();
+                return true;
+            }))
+            {
+                Assert.Equal(DialogResult.OK, new Sht9000Config(reader).ShowDialog());
+                Assert.Equal(DialogResult.OK, new Stk9150Config(reader).ShowDialog());
+            }
+            Assert.Equal(new decimal[] { 3, 10, 30, 1, 500, 1000 }, values);
+            reader.Close();
+        }
+
+        [Fact]
+        public void BluetoothPickerListsAndConnectsADevice()
+        {
+            string data = Path.GetTempFileName();
+            File.WriteAllLines(data, new[]
+            {
+                "0000\t0000", "102D\t102DSBS2000/1.00/T/@Base", "1004\t1004", "102900\t10290006",
+                "BBBB103A\t103A0011223344AASTK2720-0001;0011223344BBSTK2720-0002", "BBBB103B0011223344AA\t103B"
+            });
+            var picker = new BtSelectForm { BaseStation = new Reader(data) };
+            using (new Ui(form =>
+            {
+                if (form != picker || Ui.Get<ListBox>(form, "DeviceList").Items.Count == 0) return false;
+                Ui.Get<Button>(form, "ConnectButton").PerformClick();
+                return true;
+            }))
+            {
+                Assert.Equal(DialogResult.OK, picker.ShowDialog());
+            }
+            Assert.Equal("STK2720-0001 (0011223344AA)", picker.Device.ToString());
+        }
+
+        [Fact]
+        public void TagBufferIsDownloadedUploadedClearedAndTagsScanned()
+        {
+            var reader = new Reader("127.0.0.1");
+            var grid = new DataGridView();
+            grid.Columns.Add("nr", "Nr");
+            grid.Columns.Add("tag", "Tag");
+            var util = new DeviceUtil(reader, grid, null, null);
+            using (new Ui(Confirm))
+            {
+                util.DownloadTagList();
+                Assert.Equal(new[] { "E2003412B802011630001234", "E2003412B802011630005678" }, grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => r.Cells[1].Value));
+                util.UploadTagList();
+                util.clearTagbuffer();
+                grid.Rows.Clear();
+                util.ScanforTags();
+            }
+            Assert.Equal(new[] { "The reader has stored 2 items.\r\nDo you want to override ?\r\nAll exisisting items in the reader will be cleared!", "The reader has stored 2 items.\r\nDo you want to delete them ?\r\nAll exisisting items in the reader will be cleared!" }, _messages);
+            Assert.Equal(new[] { "E004010012345678", "E004010087654321" }, grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => r.Cells[1].Value));
+            reader.Close();
+        }
+    }
+}
