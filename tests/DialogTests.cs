@@ -167,6 +167,18 @@ namespace Tests
         }
 
         [Fact]
+        public void OptionsOfferOneInitStrategyForSerialOnly()
+        {
+            var options = new OptionsForm();
+            options.cListBox_InitStrategy.SetItemChecked(0, true);
+            options.cListBox_InitStrategy.SetItemChecked(2, true);
+            Assert.Equal(new object[] { "Assume Selected" }, options.cListBox_InitStrategy.CheckedItems.Cast<object>());
+            options.InterfacesCheckedListBox.SetItemChecked(0, true);
+            options.InterfacesCheckedListBox.SetItemChecked(0, false);
+            Assert.False(Ui.Get<GroupBox>(options, "groupBox_InitStrategy").Enabled);
+        }
+
+        [Fact]
         public void BluetoothPickerListsAndConnectsADevice()
         {
             string data = Path.GetTempFileName();

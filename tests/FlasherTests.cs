@@ -162,6 +162,8 @@ namespace Tests
             Assert.True(flasher.EvaluateInstalledFw());
             Assert.True(flasher.ReadFile(Write("sir5000-main1-1.3.0.srec", srec)));
             Assert.True(flasher.CheckFirmwareCompatibility());
+            Assert.Contains("Version: 1.2", flasher.GetCurrMainFwInfo()[0].VersionInfo);
+            Assert.Contains("Version: 1.3", flasher.GetNewMainFwInfo()[0].VersionInfo);
             Assert.Same(reader, flasher.ConnectedReader);
             Assert.Equal(FlasherStatus.SUCCESSFUL, flasher.PerformUpdate("ab"));
             Assert.Equal(Enumerable.Range(1, srec.Length - 1), progress); // all but the S5 count record

@@ -3,13 +3,14 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Quabera;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// A peer on the readers' port that sends one crafted reply to each request, for the STX/ETX
+    /// A peer on the readers' port that sends a crafted reply to each request, for the STX/ETX
     /// error paths.
     /// </summary>
     [Collection("raw peer")]
@@ -25,39 +26,63 @@ namespace Tests
             return frame + cs;
         }
 
+        private sealed class Peer : IDisposable
+        {
+            private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 10001);
+
+            public Peer(string reply)
+            {
+                _listener.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            TcpClient client = _listener.AcceptTcpClient();
+                            new Thread(() => Serve(client, reply)) { IsBackground = true }.Start();
+                        }
+                    }
+                    catch (SocketException) { }
+                }) { IsBackground = true }.Start();
+            }
+
+            private static void Serve(TcpClient client, string reply)
+            {
+                using (client)
+                {
+                    var stream = client.GetStream();
+                    var buffer = new byte[256];
+                    int n;
+                    try
+                    {
+                        while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            byte[] bytes = Latin1.GetBytes(Latin1.GetString(buffer, 0, n).Contains("\u0002") ? reply : "");
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                    }
+                    catch (System.IO.IOException) { }
+                }
+            }
+
+            public void Dispose()
+            {
+                _listener.Stop();
+            }
+        }
+
         /// <summary>
         /// Opens a reader, without the init handshake, on a peer that answers with reply.
         /// </summary>
         private static Exception RequestWith(string reply)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 10001);
-            listener.Start();
-            var peer = new Thread(() =>
-            {
-                using (TcpClient client = listener.AcceptTcpClient())
-                {
-                    var stream = client.GetStream();
-                    var buffer = new byte[256];
-                    int n;
-                    while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        byte[] bytes = Latin1.GetBytes(Latin1.GetString(buffer, 0, n).Contains("\u0002") ? reply : "");
-                        stream.Write(bytes, 0, bytes.Length);
-                    }
-                }
-            });
-            peer.Start();
-            try
+            using (new Peer(reply))
             {
                 var reader = new Reader("127.0.0.1", InitStrategy.Default, false) { ReadTimeout = 1000 };
                 Exception error = Record.Exception(() => reader.StxEtxRequest("1019"));
                 reader.Close();
-                peer.Join();
                 return error;
-            }
-            finally
-            {
-                listener.Stop();
             }
         }
 
@@ -79,6 +104,24 @@ namespace Tests
             char expected = good[good.Length - 1];
             var error = Assert.IsType<StxEtxChecksumException>(RequestWith(good.Substring(0, good.Length - 1) + (char)(expected ^ 0x55)));
             Assert.Equal((byte)expected, error.Expected);
+        }
+
+        [Fact]
+        public void ConnectorOpensAReaderThatIsNotReadyWithoutCommands()
+        {
+            var type = ConnectionType.Unknown;
+            var settings = new GlobalSettings();
+            Device device = new Device { Address = IPAddress.Loopback, Type = ConnectionType.TcpIp };
+            var error = StxEtxError.None;
+            var result = DialogResult.None;
+            using (new Peer(Frame("\u0016", "000008") + Frame("\u0016", "000008")))
+            using (new Ui(form => { form.DialogResult = DialogResult.OK; return true; }))
+            {
+                Reader reader = UiUtil.DisplayConnector(ref type, ref settings, ref device, ref error, ref result, false, true, true, true, null);
+                Assert.Equal(StxEtxError.DeviceNotReady, error);
+                Assert.True(reader.NoInit && reader.IsConnected);
+                reader.Close();
+            }
         }
     }
 }

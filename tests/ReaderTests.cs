@@ -156,6 +156,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ProtocolSettingsAndLinuxTunnels()
+        {
+            var reader = new Reader("127.0.0.1");
+            Assert.Equal(-70, reader.Gen2.GetRssiFilter());
+            reader.Gen2.SetSessionParameter(2);
+            Em4205Config config = reader.Em4205.GetReaderConfiguration();
+            Assert.Equal(Em4205Coding.Biphase, config.coding);
+            Assert.Equal(Em4205DataRate.Rf64, config.datarate);
+            reader.Linux.UsbSerial.Open();
+            reader.Linux.UsbSerial.Write("ping", true);
+            Assert.Equal("hello", reader.Linux.UsbSerial.Read());
+            reader.Linux.UsbHid.Write("12345");
+            reader.Close();
+        }
+
+        [Fact]
         public void ResetClosesTheLinkAndRediscoversTheReader()
         {
             var device = Reader.GetTcpIpPorts().Single(d => d.Address.Equals(System.Net.IPAddress.Loopback));

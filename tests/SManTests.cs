@@ -196,6 +196,34 @@ namespace Tests
         }
 
         [Fact]
+        public void InterfaceReaderAndAutoScanSettingsComeBackConnected()
+        {
+            MainForm main = Connect();
+            var shown = new List<string>();
+            var answered = new HashSet<Form>();
+            using (new Ui(form =>
+            {
+                if (form is InterfaceForm || form is SettingsDialog)
+                {
+                    if (!answered.Add(form)) return false;
+                    shown.Add(form is InterfaceForm ? Ui.Get<TextBox>(form, "IPTextBox").Text : form.Text);
+                    (form is InterfaceForm ? Ui.Get<Button>(form, "OkButton") : (IButtonControl)form.AcceptButton).PerformClick();
+                    return true;
+                }
+                return Answer(form);
+            }))
+            {
+                Ui.Call(main, "ToolStripMenuItem_interfaceSettings_Click", null, EventArgs.Empty);
+                Assert.True(main.reader.IsConnected);
+                Ui.Call(main, "ToolStripMenuItem_ReaderSettings_Click", null, EventArgs.Empty);
+                Ui.Call(main, "ToolStripMenuItem_AutoScan_Click", null, EventArgs.Empty);
+            }
+            Assert.Equal(new[] { "192.168.1.50", "Reader Settings", "AutoScan Settings" }, shown);
+            Assert.True(main.reader.IsConnected);
+            Close(main);
+        }
+
+        [Fact]
         public void InfoShowsTheDeviceRows()
         {
             MainForm main = Connect();
