@@ -75,6 +75,35 @@ namespace Tests
         }
 
         [Fact]
+        public void ConnectorTakesATypedAddress()
+        {
+            var type = ConnectionType.Unknown;
+            var settings = new GlobalSettings();
+            Device device = null;
+            var error = StxEtxError.None;
+            var result = DialogResult.None;
+            using (new Ui(form =>
+            {
+                var address = Ui.Get<ButtonTextBox>(form, "ButtonTextBoxIpAdr");
+                if (address == null) return false;
+                if (address.Text == "")
+                {
+                    Ui.Call(form, "ShowManualEnterIpAdr_Click", Ui.Get<Label>(form, "ShowManualEnterIpAdr"), EventArgs.Empty);
+                    address.Text = "127.0.0.1";
+                }
+                if (!Ui.Get<Button>(form, "ButtonConnect").Enabled) return false;
+                Ui.Get<Button>(form, "ButtonConnect").PerformClick();
+                return true;
+            }))
+            {
+                Reader reader = UiUtil.DisplayConnector(ref type, ref settings, ref device, ref error, ref result, false, true, true, true, null);
+                Assert.Equal("SIR5000", reader.Name);
+                reader.Close();
+            }
+            Assert.Equal(ConnectionType.TcpIp, type);
+        }
+
+        [Fact]
         public void SettingsAreKeptBetweenRuns()
         {
             string app = "Test" + Guid.NewGuid().ToString("N");

@@ -18,6 +18,11 @@ namespace Tests
     {
         private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 
+        public FramingTests()
+        {
+            StandInFixture.PointDiscoveryHere();
+        }
+
         private static string Frame(string lead, string data)
         {
             string frame = lead + "\u0002" + data + "\u0003";

@@ -18,8 +18,16 @@ namespace Tests
 
         public StandInFixture()
         {
-            Environment.SetEnvironmentVariable("QUABERA_DISCOVERY_ADDRESS", "127.0.0.1");
+            PointDiscoveryHere();
             _standIn.Start();
+        }
+
+        /// <summary>
+        /// Network discovery probes this machine instead of the multicast group.
+        /// </summary>
+        public static void PointDiscoveryHere()
+        {
+            Environment.SetEnvironmentVariable("QUABERA_DISCOVERY_ADDRESS", "127.0.0.1");
         }
 
         public void Dispose()
