@@ -119,12 +119,12 @@ namespace Tests
         public void InterfaceSettingsAreShownCommittedAndTheReaderComesBack()
         {
             var settings = new GlobalSettings();
-            var device = Reader.GetTcpIpPorts().Single(d => IPAddress.Loopback.Equals(d.Address));
+            var device = StandInFixture.Discover();
             var reader = new Reader(device);
             var shown = new List<string>();
             using (new Ui(form =>
             {
-                if (!(form is InterfaceForm) || !form.Visible) return Confirm(form);
+                if (!(form is InterfaceForm) || !form.Visible) return Confirm(form) || Press("ButtonConnect")(form);
                 if (shown.Count > 0) return false;
                 foreach (string box in new[] { "IPTextBox", "NetmaskTextBox", "GatewayTextBox", "PortTextBox" })
                     shown.Add(Ui.Get<TextBox>(form, box).Text);

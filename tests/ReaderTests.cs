@@ -52,8 +52,7 @@ namespace Tests
         [Fact]
         public void DiscoveryFindsTheStandInAndUsbSearchFindsNothingWithoutSysfs()
         {
-            Device found = Reader.GetTcpIpPorts().Single(d => d.Address.Equals(System.Net.IPAddress.Loopback));
-            Assert.Equal("STANDIN-0001", found.Name);
+            Assert.Equal("STANDIN-0001", StandInFixture.Discover().Name);
             Assert.Empty(Reader.GetUsbPorts());
         }
 
@@ -174,7 +173,7 @@ namespace Tests
         [Fact]
         public void ResetClosesTheLinkAndRediscoversTheReader()
         {
-            var device = Reader.GetTcpIpPorts().Single(d => d.Address.Equals(System.Net.IPAddress.Loopback));
+            var device = StandInFixture.Discover();
             var reader = new Reader(device);
             Device again = reader.SystemControl.ResetAndRediscoverDevice(0, 0, 1000);
             Assert.False(reader.IsConnected);

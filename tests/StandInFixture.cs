@@ -30,6 +30,20 @@ namespace Tests
             Environment.SetEnvironmentVariable("QUABERA_DISCOVERY_ADDRESS", "127.0.0.1");
         }
 
+        /// <summary>
+        /// The stand-in as network discovery finds it; a search that another one running in this
+        /// process answered first is repeated.
+        /// </summary>
+        public static Quabera.Device Discover()
+        {
+            for (int i = 0; ; i++)
+            {
+                foreach (Quabera.Device device in Quabera.Reader.GetTcpIpPorts())
+                    if (System.Net.IPAddress.Loopback.Equals(device.Address)) return device;
+                if (i == 4) return null;
+            }
+        }
+
         public void Dispose()
         {
             _standIn.Stop();

@@ -131,11 +131,12 @@ namespace Quabera
         }
 
         /// <summary>
-        /// Returns what has arrived so far, without waiting.
+        /// Returns what has arrived so far, without waiting; a link the peer closed is noticed
+        /// here too.
         /// </summary>
         public override string ReadExisting()
         {
-            while (IsOpen && _client.Client.Available > 0)
+            while (IsOpen && _client.Client.Poll(0, SelectMode.SelectRead))
             {
                 Receive();
             }
