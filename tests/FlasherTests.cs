@@ -104,15 +104,10 @@ namespace Tests
                 var file = new FirmwareFile(path);
                 ResourceArchive archive = file.ResourcePack.ResourceArchive;
                 Assert.StartsWith("Version: 1.0\nBuild number: 3", archive.GetInfo().VersionInfo);
-                Assert.True(archive.IsCompatibleWith(new FlashPageHeader(Hex(PageHeader("SIR5000", 1, 2, 0, 5)))));
-                Assert.False(archive.IsCompatibleWith(new FlashPageHeader(Hex(PageHeader("SIR5000", 1, 1, 0, 5)))));
-                Assert.False(archive.IsCompatibleWith(new FlashPageHeader(Hex(PageHeader("OTHER", 1, 2, 0, 5)))));
+                Assert.True(archive.IsCompatibleWith(new FlashPageHeader(StringUtil.ByteArrayToHexString(PageHeader("SIR5000", 1, 2, 0, 5)))));
+                Assert.False(archive.IsCompatibleWith(new FlashPageHeader(StringUtil.ByteArrayToHexString(PageHeader("SIR5000", 1, 1, 0, 5)))));
+                Assert.False(archive.IsCompatibleWith(new FlashPageHeader(StringUtil.ByteArrayToHexString(PageHeader("OTHER", 1, 2, 0, 5)))));
             }
-        }
-
-        private static string Hex(byte[] bytes)
-        {
-            return string.Concat(bytes.Select(b => b.ToString("X2")));
         }
 
         [Fact]

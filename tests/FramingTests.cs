@@ -26,9 +26,7 @@ namespace Tests
         private static string Frame(string lead, string data)
         {
             string frame = lead + "\u0002" + data + "\u0003";
-            char cs = (char)0;
-            foreach (char c in frame) cs ^= c;
-            return frame + cs;
+            return frame + Reader.Checksum(frame);
         }
 
         private sealed class Peer : IDisposable

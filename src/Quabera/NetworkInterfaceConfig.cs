@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Net;
 
 namespace Quabera
@@ -26,20 +25,10 @@ namespace Quabera
         {
             return new NetworkInterfaceConfig(data.Substring(0, 2) != "00")
             {
-                IpAddress = ParseAddress(data, 2),
-                NetworkMask = ParseAddress(data, 10),
-                DefaultGateway = ParseAddress(data, 18)
+                IpAddress = new IPAddress(StringUtil.HexStrToByteArray(data.Substring(2, 8))),
+                NetworkMask = new IPAddress(StringUtil.HexStrToByteArray(data.Substring(10, 8))),
+                DefaultGateway = new IPAddress(StringUtil.HexStrToByteArray(data.Substring(18, 8)))
             };
-        }
-
-        private static IPAddress ParseAddress(string data, int pos)
-        {
-            byte[] bytes = new byte[4];
-            for (int i = 0; i < 4; i++)
-            {
-                bytes[i] = byte.Parse(data.Substring(pos + 2 * i, 2), NumberStyles.HexNumber);
-            }
-            return new IPAddress(bytes);
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Quabera
             var result = new List<ushort>();
             for (int pos = 0; pos + 4 <= list.Length; pos += 4)
             {
-                result.Add(ushort.Parse(list.Substring(pos, 4), NumberStyles.HexNumber));
+                result.Add(Util.GetUShort(list, pos));
             }
             return result.ToArray();
         }
