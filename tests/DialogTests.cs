@@ -141,6 +141,25 @@ namespace Tests
         }
 
         [Fact]
+        public void InterfaceSettingsOpenForAReaderMadeFromAnAddress()
+        {
+            var settings = new GlobalSettings();
+            var reader = new Reader("127.0.0.1");
+            Device device = null;
+            using (new Ui(form =>
+            {
+                if (!(form is InterfaceForm) || !form.Visible) return false;
+                Ui.Get<Button>(form, "IForm_CancelButton").PerformClick();
+                return true;
+            }))
+            {
+                Assert.Equal(DialogResult.Cancel, InterfaceForm.ShowDialogAndUpdateReader(ref settings, ref reader, ref device));
+            }
+            Assert.True(reader.IsConnected);
+            reader.Close();
+        }
+
+        [Fact]
         public void WlanIsScannedTestedAndSelected()
         {
             string data = Path.GetTempFileName();

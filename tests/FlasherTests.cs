@@ -144,6 +144,13 @@ namespace Tests
             Assert.True(flasher.ReadFile(Write("other-main1-1.3.0.srec", Srec(PageHeader("OTHER", 1, 3, 0, 9)))));
             Assert.False(flasher.CheckFirmwareCompatibility());
             Assert.NotNull(error);
+            // hardware revision 0 fits any revision, but not another device
+            byte[] anyRevision = PageHeader("OTHER", 1, 3, 0, 9);
+            anyRevision[17] = 0;
+            error = null;
+            Assert.True(flasher.ReadFile(Write("other-main1-1.3.1.srec", Srec(anyRevision))));
+            Assert.False(flasher.CheckFirmwareCompatibility());
+            Assert.NotNull(error);
         }
 
         [Fact]

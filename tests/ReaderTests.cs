@@ -54,6 +54,9 @@ namespace Tests
         {
             Assert.Equal("STANDIN-0001", StandInFixture.Discover().Name);
             Assert.Empty(Reader.GetUsbPorts());
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Reader.GetPorts(ConnectionType.TcpIp, 2500);
+            Assert.True(watch.ElapsedMilliseconds >= 2000);
         }
 
         [Fact]
@@ -107,6 +110,8 @@ namespace Tests
             Assert.True(reader.Iso15693.EASAlarm());
             Assert.True(reader.Gen2.IsReadBlocksImplemented);
             Assert.False(reader.Hitag1.IsWriteBlocksImplemented);
+            Assert.True(reader.Iso15693.IsReadBlocksImplemented);
+            Assert.True(reader.Iso15693.IsWriteBlocksImplemented);
         }
 
         [Fact]
@@ -150,7 +155,8 @@ namespace Tests
             Assert.Equal(2, reader.Tagbuffer.GetItemCount());
             Assert.Equal("A0E2003412B802011630005678", reader.Tagbuffer.ReadItem(1));
             Assert.Equal(16u, reader.Fifo.GetUsedSize());
-            Assert.Equal("107Aabcd", reader.Fifo.Read(4));
+            Assert.Equal("abcd", reader.Fifo.Read(4));
+            Assert.Equal("abcd", reader.Fifo.Peek(4));
             reader.Linux.ConfigureUsbSerialDevice();
         }
 

@@ -145,6 +145,7 @@ namespace Tests
                 Assert.True(main.reader.IsConnected);
                 Ui.Call(main, "BtDiscover_Click", null, EventArgs.Empty);
                 Assert.True(main.reader.IsConnected);
+                Assert.True(Ui.Get<ToolStripMenuItem>(main, "ToolStripMenuItem_restart").Enabled);
                 Ui.Call(main, "ToolStripMenuItem_restart_Click", null, EventArgs.Empty);
             }
             Assert.Null(main.reader);

@@ -35,7 +35,7 @@ namespace Quabera
         public string Read(ushort limit)
         {
             // The limit is sent as four hex digits, so a single read asks for at most 65535.
-            return _reader.StxEtxRequest("107A" + limit.ToString("X4"));
+            return _reader.StxEtxRequest("107A" + limit.ToString("X4")).Substring(4);
         }
         /// <summary>
         /// Writes data to fifo buffer.
@@ -52,7 +52,7 @@ namespace Quabera
         /// </summary>
         public string Peek(ushort limit)
         {
-            return _reader.StxEtxRequest("107C" + limit.ToString("X4"));
+            return _reader.StxEtxRequest("107C" + limit.ToString("X4")).Substring(4);
         }
 
         /// <summary>

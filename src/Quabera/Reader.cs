@@ -100,8 +100,8 @@ namespace Quabera
         public Reader(Device dst, int readTimeout, InitStrategy strategy = InitStrategy.FindFastest, bool init = true, int selBaudrate = 9600)
             : this(dst.Target, dst, strategy, init, selBaudrate, readTimeout) { }
         /// <summary>
-        /// All string and Device constructors end up here. Device stays unset when no Device is
-        /// passed in, so the baud negotiation in Initialize is skipped for that path.
+        /// All string and Device constructors end up here. When no Device is passed in, the reader
+        /// gets a Device of the connection's type.
         /// </summary>
         private Reader(string dst, Device dev, InitStrategy strategy, bool init, int selBaudrate, int? readTimeout = null)
         {
@@ -118,6 +118,7 @@ namespace Quabera
             {
                 Device dummyDev = new Device();
                 dummyDev.Type = _connection.Type;
+                Device = dummyDev;
             }
             Initialize(init, strategy, selBaudrate);
         }
@@ -546,7 +547,7 @@ namespace Quabera
 
         public static Device[] GetTcpIpPorts(int timeout = 1000)
         {
-            return _operatingsystem.Search(ConnectionType.TcpIp, 1000);
+            return _operatingsystem.Search(ConnectionType.TcpIp, timeout);
         }
 
         public static Device[] GetBluetoothPorts(bool outgoing = true, bool ingoing = false, bool ingoingdefault = false)
@@ -569,7 +570,7 @@ namespace Quabera
 
         public static Device[] GetPorts(ConnectionType type = ConnectionType.All, int timeout = 1000)
         {
-            return _operatingsystem.Search(type, 1000);
+            return _operatingsystem.Search(type, timeout);
         }
 
         public void Close()

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Linq;
 
 namespace Quabera
 {
@@ -17,12 +18,12 @@ namespace Quabera
 
         public bool IsReadBlocksImplemented
         {
-            get { return GetType().GetMethod("ReadBlocks") != null; }
+            get { return GetType().GetMethods().Any(m => m.Name == "ReadBlocks"); }
         }
 
         public bool IsWriteBlocksImplemented
         {
-            get { return GetType().GetMethod("WriteBlocks") != null; }
+            get { return GetType().GetMethods().Any(m => m.Name == "WriteBlocks"); }
         }
 
         /// <summary>

@@ -277,6 +277,7 @@ namespace SMan
                 {
                     ToolStripMenuItem_device.Enabled = true;
                     ToolStripMenuItem_getDeviceInfo.Enabled = true;
+                    ToolStripMenuItem_restart.Enabled = true;
                     ToolStripMenuItem_firmwareUpdate.Enabled = true;
                     
                     ToolStripMenuItem_getSMARTReadConfigurations.Enabled = reader.Supports.SmartRead;

@@ -416,11 +416,11 @@ namespace FenveLix.FlasherLib
                 {
                     return false;
                 }
+            }
 
-                if (DeviceTypeId != other.DeviceTypeId)
-                {
-                    return false;
-                }
+            if (!IgnoreDeviceId && !other.IgnoreDeviceId && DeviceTypeId != other.DeviceTypeId)
+            {
+                return false;
             }
 
             if (IsBootSector)
