@@ -118,7 +118,7 @@ namespace Tests
             var error = StxEtxError.None;
             var result = DialogResult.None;
             using (new Peer(Frame("\u0016", "000008") + Frame("\u0016", "000008")))
-            using (new Ui(form => { form.DialogResult = DialogResult.OK; return true; }))
+            using (Ui.Close())
             {
                 Reader reader = UiUtil.DisplayConnector(ref type, ref settings, ref device, ref error, ref result, false, true, true, true, null);
                 Assert.Equal(StxEtxError.DeviceNotReady, error);

@@ -13,7 +13,6 @@ namespace Tests
     {
         private readonly Timer _timer = new Timer { Interval = 100 };
         private readonly Func<Form, bool> _answer;
-        public int Answered;
 
         public Ui(Func<Form, bool> answer)
         {
@@ -22,7 +21,7 @@ namespace Tests
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
                 {
-                    if (form.Visible && form.Modal && _answer(form)) Answered++;
+                    if (form.Visible && form.Modal) _answer(form);
                 }
             };
             _timer.Start();

@@ -1,5 +1,3 @@
-using System.Globalization;
-
 namespace Quabera
 {
     /// <summary>
@@ -16,7 +14,7 @@ namespace Quabera
 
         public ushort GetItemCount()
         {
-            return ushort.Parse(_reader.StxEtxRequest("1070").Substring(4, 4), NumberStyles.HexNumber);
+            return Util.GetUShort(_reader.StxEtxRequest("1070"), 4);
         }
 
         /// <summary>

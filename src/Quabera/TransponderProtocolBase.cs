@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 
 namespace Quabera
@@ -34,7 +33,7 @@ namespace Quabera
         {
             for (int i = 0; i < blocks; i++)
             {
-                var status = (ReturnStatus)byte.Parse(resp.Substring(4 + 2 * i, 2), NumberStyles.HexNumber);
+                var status = (ReturnStatus)Util.GetByte(resp, 4 + 2 * i);
                 if (status != ReturnStatus.OK)
                 {
                     return status;

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Windows.Forms;
 using Quabera;
 
@@ -29,7 +28,7 @@ namespace SMan
             for (int i = 0; i < keys.Length; i++)
             {
                 string resp = _reader.StxEtxRequest("102a" + keys[i].ToString("X2"));
-                _values[i] = new NumericUpDown { Maximum = ushort.MaxValue, Value = ushort.Parse(resp.Substring(4, 4), NumberStyles.HexNumber) };
+                _values[i] = new NumericUpDown { Maximum = ushort.MaxValue, Value = Util.GetUShort(resp, 4) };
                 table.Controls.Add(new Label { Text = labels[i], AutoSize = true, Anchor = AnchorStyles.Left });
                 table.Controls.Add(_values[i]);
             }
