@@ -104,6 +104,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ConnectorForgetsAClearedAddress()
+        {
+            var connector = new Quabera.DiscoveryForm { DiscoverSerial = false, DiscoverUsb = false, DiscoverBluetooth = false };
+            using (new Ui(form =>
+            {
+                var list = Ui.Get<ListBox>(form, "ReaderList");
+                var standIn = list?.Items.Cast<Device>().FirstOrDefault(d => IPAddress.Loopback.Equals(d.Address));
+                if (standIn == null || !Ui.Get<FlowLayoutPanel>(form, "flowLayoutPanel1").Enabled) return false;
+                list.SelectedItem = standIn;
+                Ui.Call(form, "ShowManualEnterIpAdr_Click", Ui.Get<Label>(form, "ShowManualEnterIpAdr"), EventArgs.Empty);
+                var address = Ui.Get<ButtonTextBox>(form, "ButtonTextBoxIpAdr");
+                address.Text = "127.0.0.2";
+                address.Button.PerformClick();
+                Ui.Get<Button>(form, "ButtonConnect").PerformClick();
+                return true;
+            }))
+            {
+                connector.ShowDialog();
+            }
+            Assert.Equal("STANDIN-0001", connector.Device.Name);
+        }
+
+        [Fact]
         public void SettingsAreKeptBetweenRuns()
         {
             string app = "Test" + Guid.NewGuid().ToString("N");
@@ -128,6 +151,8 @@ namespace Tests
                 if (shown.Count > 0) return false;
                 foreach (string box in new[] { "IPTextBox", "NetmaskTextBox", "GatewayTextBox", "PortTextBox" })
                     shown.Add(Ui.Get<TextBox>(form, box).Text);
+                // Ethernet is configured while the wireless mode is Off
+                shown.Add(Ui.Get<GroupBox>(form, "NetworkGroupBox").Visible.ToString());
                 typeof(InterfaceForm).GetMethod("FillUiWithNetworkSettings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(NetworkInterfaceConfig) }, null).Invoke(form, new object[] { null });
                 Ui.Get<Button>(form, "OkButton").PerformClick();
                 return true;
@@ -135,7 +160,7 @@ namespace Tests
             {
                 Assert.Equal(DialogResult.OK, InterfaceForm.ShowDialogAndUpdateReader(ref settings, ref reader, ref device));
             }
-            Assert.Equal(new[] { "192.168.1.50", "255.255.255.0", "192.168.1.1", "10001" }, shown);
+            Assert.Equal(new[] { "192.168.1.50", "255.255.255.0", "192.168.1.1", "10001", "True" }, shown);
             Assert.True(reader.IsConnected);
             reader.Close();
         }
@@ -157,6 +182,55 @@ namespace Tests
             }
             Assert.True(reader.IsConnected);
             reader.Close();
+        }
+
+        /// <summary>
+        /// A USB reader on the simulator with the stand-in's data; each given line replaces the
+        /// line of its command, and a command alone removes it.
+        /// </summary>
+        private static Reader SimulatedReader(params string[] lines)
+        {
+            string data = Path.GetTempFileName();
+            var commands = lines.Select(l => l.Split('\t')[0]).ToList();
+            File.WriteAllLines(data, File.ReadAllLines(StandInFixture.DataFile).Where(l => !commands.Contains(l.Split('\t')[0])).Concat(lines.Where(l => l.Contains('\t'))));
+            return new Reader(new Device { Port = data, Type = ConnectionType.Usb });
+        }
+
+        [Fact]
+        public void InterfaceSettingsTellInvalidAndUnsavedSettings()
+        {
+            var settings = new GlobalSettings();
+            Device device = null;
+            // WiFi only, in WiFi Client mode, and no setting can be written
+            var reader = SimulatedReader("102906\t10290012", "10A003\t10A002", "102B*");
+            int clicks = 0;
+            using (new Ui(form =>
+            {
+                if (Confirm(form)) return true;
+                if (!(form is InterfaceForm) || clicks > _messages.Count || !Ui.Get<FlowLayoutPanel>(form, "flowLayoutPanel").Enabled) return false;
+                Ui.Get<RadioButton>(form, "StaticRadioButton").Checked = true;
+                Ui.Get<TextBox>(form, "IPTextBox").Text = _messages.Count == 0 ? "192.168.1.x" : "192.168.1.60";
+                // the message box opens after this answer
+                form.BeginInvoke((MethodInvoker)Ui.Get<Button>(form, clicks++ < 2 ? "OkButton" : "IForm_CancelButton").PerformClick);
+                return true;
+            }))
+            {
+                Assert.Equal(DialogResult.Cancel, InterfaceForm.ShowDialogAndUpdateReader(ref settings, ref reader, ref device));
+            }
+            Assert.Equal("At least one field contains an invalid value!", _messages[0]);
+            Assert.StartsWith("Saving settings failed", _messages[1]);
+
+            // a reader in WiFi Access Point mode
+            reader = SimulatedReader("102906\t10290012", "10A003\t10A003");
+            using (new Ui(form =>
+            {
+                if (!(form is InterfaceForm) || !form.Visible) return false;
+                Ui.Get<Button>(form, "IForm_CancelButton").PerformClick();
+                return true;
+            }))
+            {
+                Assert.Equal(DialogResult.Cancel, InterfaceForm.ShowDialogAndUpdateReader(ref settings, ref reader, ref device));
+            }
         }
 
         [Fact]
@@ -232,7 +306,7 @@ namespace Tests
             string data = Path.GetTempFileName();
             File.WriteAllLines(data, new[]
             {
-                "0000\t0000", "102D\t102DSBS2000/1.00/T/@Base", "1004\t1004", "102900\t10290006",
+                "0000\t0000", "102D\t102D/SBS2000/1.00/T/@Base", "1004\t1004", "102900\t10290006",
                 "BBBB103A\t103A0011223344AASTK2720-0001;0011223344BBSTK2720-0002", "BBBB103B0011223344AA\t103B"
             });
             var picker = new BtSelectForm { BaseStation = new Reader(data) };
@@ -246,6 +320,33 @@ namespace Tests
                 Assert.Equal(DialogResult.OK, picker.ShowDialog());
             }
             Assert.Equal("STK2720-0001 (0011223344AA)", picker.Device.ToString());
+
+            // a device out of reach, and a station that cannot search
+            picker = new BtSelectForm { BaseStation = new Reader(data) };
+            using (new Ui(form =>
+            {
+                if (Confirm(form)) return true;
+                if (form != picker || Ui.Get<ListBox>(form, "DeviceList").Items.Count == 0 || !Ui.Get<TableLayoutPanel>(form, "tableLayoutPanel1").Enabled) return false;
+                Ui.Get<ListBox>(form, "DeviceList").SelectedIndex = 1;
+                Ui.Get<Button>(form, _messages.Count == 0 ? "ConnectButton" : "CancelButton").PerformClick();
+                return true;
+            }))
+            {
+                Assert.Equal(DialogResult.Cancel, picker.ShowDialog());
+            }
+            File.WriteAllLines(data, File.ReadAllLines(data).Where(l => !l.StartsWith("BBBB103A")));
+            picker = new BtSelectForm { BaseStation = new Reader(data) };
+            using (new Ui(form =>
+            {
+                if (Confirm(form)) return true;
+                if (form != picker || _messages.Count < 2) return false;
+                Ui.Get<Button>(form, "CancelButton").PerformClick();
+                return true;
+            }))
+            {
+                Assert.Equal(DialogResult.Cancel, picker.ShowDialog());
+            }
+            Assert.Equal(2, _messages.Count);
         }
 
         [Fact]

@@ -70,6 +70,23 @@ namespace Tests
             FlashPageHeader pghd = file.MainFw.Single().HexFile.Pghd;
             Assert.Equal("SIR5000", pghd.DeviceName);
             Assert.Equal("1.3.0", pghd.VersionInfo);
+
+            // the extension in any case; a kept record with a wrong checksum refuses the file
+            Assert.Single(new FirmwareFile(Write("SIR5000-MAIN1-1.3.0.SREC", Srec(PageHeader("SIR5000", 1, 3, 0, 5)))).MainFw);
+            string[] corrupt = Srec(PageHeader("SIR5000", 1, 3, 0, 5));
+            corrupt[2] = corrupt[2].Substring(0, 8) + "0" + corrupt[2].Substring(9);
+            Assert.Throws<FlashPageHeaderException>(() => new FirmwareFile(Write("sir5000-main1-1.3.1.srec", corrupt)));
+        }
+
+        [Fact]
+        public void MainFirmwareIsOrderedAgainForMoreSlotsThanParts()
+        {
+            var file = new FirmwareFile(Write("sir5000-main1-1.3.0.srec", Srec(PageHeader("SIR5000", 1, 3, 0, 5))));
+            var installed = new[] { file.MainFw[0].HexFile.Pghd, new FlashPageHeader(StringUtil.ByteArrayToHexString(PageHeader("OTHER", 1, 0, 0, 9))) };
+            file.OrderMainFw(installed);
+            FlashPageHeader[] ordered = file.ReOrderMainFw(installed);
+            Assert.Equal("SIR5000", ordered[0].DeviceName);
+            Assert.Null(ordered[1]);
         }
 
         [Fact]
@@ -79,6 +96,10 @@ namespace Tests
             using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
             {
                 Add(zip, "sir5000-main1-1.3.0.srec", string.Join("\r\n", Srec(PageHeader("SIR5000", 1, 3, 0, 5))));
+                // notes and version files under the same part or device name
+                Add(zip, "sir5000-main1-version.txt", "1.3.0");
+                Add(zip, "sir5000-version.txt", "1.3");
+                Add(zip, "ReleaseNotes.txt", "All parts.");
                 Add(zip, "sir5000-main1-ReleaseNotes.txt", "Faster inventory.");
                 Add(zip, "license.txt", "Terms of use.");
             }
@@ -108,6 +129,12 @@ namespace Tests
                 Assert.False(archive.IsCompatibleWith(new FlashPageHeader(StringUtil.ByteArrayToHexString(PageHeader("SIR5000", 1, 1, 0, 5)))));
                 Assert.False(archive.IsCompatibleWith(new FlashPageHeader(StringUtil.ByteArrayToHexString(PageHeader("OTHER", 1, 2, 0, 5)))));
             }
+            // a name without a dash names no device
+            string unnamed = Path.Combine(_dir, "resources.zip");
+            File.Copy(path, unnamed);
+            var archiveOfNoDevice = new ResourceArchive(unnamed);
+            Assert.False(archiveOfNoDevice.IsCompatibleWith(new FlashPageHeader(StringUtil.ByteArrayToHexString(PageHeader("SIR5000", 1, 2, 0, 5)))));
+            Assert.False(archiveOfNoDevice.IsIdenticalWith(ResourceArchive.VersionInfo.Unknown));
         }
 
         [Fact]
@@ -151,6 +178,9 @@ namespace Tests
             Assert.True(flasher.ReadFile(Write("other-main1-1.3.1.srec", Srec(anyRevision))));
             Assert.False(flasher.CheckFirmwareCompatibility());
             Assert.NotNull(error);
+            // device id 0 waives the device check, whatever the hardware revision
+            Assert.True(flasher.ReadFile(Write("sir5000-main1-1.3.2.srec", Srec(PageHeader("SIR5000", 1, 3, 2, 0)))));
+            Assert.True(flasher.CheckFirmwareCompatibility());
         }
 
         [Fact]

@@ -110,6 +110,43 @@ namespace Tests
         }
 
         [Fact]
+        public void RealTimeInventoryGoesOnAfterABadFrame()
+        {
+            string good = Frame("\u0006", "8F3C0000013000E2003412B802011630001234");
+            string bad = good.Substring(0, good.Length - 1) + (char)(good[good.Length - 1] ^ 0x55);
+            using (new Peer(bad + Frame("\u0006", "8F3C000000")))
+            {
+                var reader = new Reader("127.0.0.1", InitStrategy.Default, false) { ReadTimeout = 1000 };
+                var finished = new ManualResetEvent(false);
+                int total = -1;
+                reader.RealTimeInventoryFinished += count => { total = count; finished.Set(); };
+                reader.Gen2.StartRealTimeInventory(false);
+                Assert.True(finished.WaitOne(5000));
+                reader.Gen2.StopRealTimeInventory();
+                Assert.Equal(0, total);
+                reader.Close();
+            }
+        }
+
+        [Fact]
+        public void WlanTestWithoutAnswerIsToldAndTheTimeoutKept()
+        {
+            using (new Peer(""))
+            {
+                var reader = new Reader("127.0.0.1", InitStrategy.Default, false) { ReadTimeout = 1000 };
+                var wlan = new WlanForm(reader);
+                Ui.Get<TextBox>(wlan, "SsidTextBox").Text = "lab";
+                Ui.Get<TextBox>(wlan, "PasswordTextBox").Text = "secret";
+                string asked = null;
+                using (new Ui(form => { asked = Ui.MessageText(form); form.DialogResult = DialogResult.No; return true; }))
+                    Ui.Call(wlan, "TestConnectionButton_Click", null, EventArgs.Empty);
+                Assert.Equal("An error occured during connection test. Try again?", asked);
+                Assert.Equal(1000, reader.ReadTimeout);
+                reader.Close();
+            }
+        }
+
+        [Fact]
         public void ConnectorOpensAReaderThatIsNotReadyWithoutCommands()
         {
             var type = ConnectionType.Unknown;

@@ -98,6 +98,43 @@ namespace Tests
             Assert.Equal(3, tag.Counter);
             Assert.Equal(-10, tag.Strength);
             Assert.Equal("E004010012345678", tag.Uid.ToString());
+            // a tag type of unknown UID length takes the rest as one record
+            Assert.Single(Inventory.Parse(null, TagType.Hitag2, "0123456789").Tags);
+        }
+
+        [Fact]
+        public void ReaderInfoLeavesOutWhatABadReplyKeptFromIt()
+        {
+            string data = Path.GetTempFileName();
+            File.WriteAllLines(data, File.ReadAllLines(StandInFixture.DataFile).Select(l => l.StartsWith("1019\t") ? "1019\t1019\u0003x" : l));
+            var info = new Reader(data).GetReaderInfo();
+            Assert.Equal(new[] { "Name", "SW-Version" }, info.InfoAsNameValueStrings.Select(row => row[0]));
+        }
+
+        [Fact]
+        public void SimulatorTakesAFrameWrittenInPieces()
+        {
+            var reader = Simulator();
+            reader.TransmitRaw(new byte[] { 0x02 });
+            string rest = "1019\u0003";
+            reader.TransmitRaw(System.Text.Encoding.ASCII.GetBytes(rest + Reader.Checksum("\u0002" + rest)));
+            Assert.Equal("101926150042", reader.StxEtxWaitResponse(true));
+        }
+
+        [Fact]
+        public void DeviceListIsKeptAsXml()
+        {
+            var devices = new System.Collections.Generic.List<Device>
+            {
+                new Device { Type = ConnectionType.TcpIp, Address = System.Net.IPAddress.Loopback, Name = "A" },
+                new Device { Type = ConnectionType.Serial, Port = "/dev/ttyS0", Name = "B" }
+            };
+            var serializer = new System.Xml.Serialization.XmlSerializer(devices.GetType());
+            var xml = new StringWriter();
+            serializer.Serialize(xml, devices);
+            var read = (System.Collections.Generic.List<Device>)serializer.Deserialize(new StringReader(xml.ToString()));
+            Assert.Equal(new[] { "A", "B" }, read.Select(d => d.Name));
+            Assert.Equal("/dev/ttyS0", read[1].Port);
         }
 
         [Fact]
@@ -192,8 +229,8 @@ namespace Tests
             string data = Path.GetTempFileName();
             File.WriteAllLines(data, new[]
             {
-                "0000\t0000", "102D\t102DSBS2000/1.00/T/@Base", "1004\t1004103A", "102900\t10290006",
-                "BBBB102D\t102DSBS2000/1.00/T/@Base", "BBBB1019\t101926010007",
+                "0000\t0000", "102D\t102D/SBS2000/1.00/T/@Base", "1004\t1004103A", "102900\t10290006",
+                "BBBB102D\t102D/SBS2000/1.00/T/@Base", "BBBB1019\t101926010007",
                 "BBBB103A\t103A0011223344AASTK2720-0001;0011223344BBSTK2720-0002", "BBBB103B0011223344BB\t103B",
                 "103EF\t103E01", "103D\t103D"
             });

@@ -119,6 +119,14 @@ namespace Tests
         }
 
         [Fact]
+        public void HtmlViewTakesALineWithoutLineBreak()
+        {
+            var browser = new ExtWebBrowser();
+            Assert.Equal("", browser.AppendLinewLinks("x", Color.Black, Color.White, FontStyle.Regular));
+            browser.Dispose();
+        }
+
+        [Fact]
         public void TextReceivedIsShownOnceWhenTheLinkDrops()
         {
             MainForm main = Connect();

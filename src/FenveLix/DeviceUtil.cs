@@ -134,6 +134,11 @@ namespace FenveLix
                     return null;
                 }
             }
+            if (retResult == DialogResult.Cancel)
+            {
+                retReader?.Close();
+                return null;
+            }
             return retReader; 
         }
 
@@ -557,7 +562,7 @@ namespace FenveLix
             buttonok.DialogResult = DialogResult.OK;
             buttonpanel.Height = buttonok.Height + 2;
             buttonpanel.Controls.Add(buttonok);
-            string[] configarray = GetConfigurations();
+            string[] configarray = GetConfigurations() ?? new string[0];
             ListBox configlist = new ListBox();
             foreach (string s in configarray)
                 configlist.Items.Add(s);
@@ -571,11 +576,10 @@ namespace FenveLix
             msgbox.Controls.Add(label1);
             // Each button takes half the panel width, read after the panel is added to the form.
             buttoncancel.Width = buttonok.Width = buttonpanel.Width / 2;
-            // Selecting index 0 throws if the reader reports no configurations; a null list from
-            // GetConfigurations throws in the loop above.
-            configlist.SelectedIndex = 0;
+            // With no configurations (or no connection) the list stays empty and OK selects nothing.
+            if (configlist.Items.Count > 0) configlist.SelectedIndex = 0;
             DialogResult retResult = msgbox.ShowDialog();
-            if (retResult == DialogResult.OK)
+            if (retResult == DialogResult.OK && configlist.SelectedItem != null)
                 return configlist.SelectedItem.ToString();
             else
                 return "";

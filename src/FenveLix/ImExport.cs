@@ -29,10 +29,10 @@ namespace FenveLix
                         foreach (DataGridViewRow dr in dataGridView1.Rows)
                         {
                             // Only rows with a value in column 0 are exported, and only column 1
-                            // is written, so the row numbers are dropped. A row that has column 0
-                            // but an empty column 1 throws.
+                            // is written, so the row numbers are dropped. An empty column 1 gives
+                            // an empty line.
                             if (dr.Cells[0].Value != null)
-                                sb.AppendLine(dr.Cells[1].Value.ToString());
+                                sb.AppendLine(dr.Cells[1].Value?.ToString());
                         }
                         using (myStream)
                         {

@@ -63,6 +63,11 @@ namespace LibBtBase
         private void ConnectFinshed(object sender, RunWorkerCompletedEventArgs e)
         {
             SetBusy(false);
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, "Connecting failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             DialogResult = DialogResult.OK;
             Close();
         }
@@ -84,6 +89,12 @@ namespace LibBtBase
 
         private void SearchFinshed(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                SetBusy(false);
+                MessageBox.Show(e.Error.Message, "Search failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             foreach (Quabera.BtDevice dev in _btdevices)
             {
                 DeviceList.Items.Add(dev);

@@ -163,10 +163,12 @@ namespace Quabera
                 file = File.OpenRead(usbDeviceDir + "/idVendor");
                 reader = new StreamReader(file);
 
-                // Only vendor 0x198A devices are kept. On this early continue, the reader and file
-                // opened above are not closed.
+                // Only vendor 0x198A devices are kept; closing the reader closes the file too.
                 if (UInt16.Parse(reader.ReadLine(), System.Globalization.NumberStyles.HexNumber) != 0x198A)
+                {
+                    reader.Close();
                     continue; // other vendor
+                }
 
                 reader.Close();
                 file.Close();

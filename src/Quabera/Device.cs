@@ -131,9 +131,10 @@ namespace Quabera
                 
                 while (reader.NodeType != XmlNodeType.Element)
                 {
-                    // Stops at the closing "Device" tag, so the reader is left on that end tag.
+                    // Stops at the closing "Device" tag and steps past it, so a list reads on.
                     if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "Device")
                     {
+                        reader.Read();
                         return;
                     }
                     reader.Read();

@@ -53,6 +53,7 @@ namespace Quabera
                 }
             }
             catch { }
+            reg?.Close();
             return name;
         }
 

@@ -60,7 +60,7 @@ namespace Quabera
             _version = pars[1].Substring(0, 2).TrimStart('0') + "." + pars[1].Substring(2, 2); ;
             // The version field "0102" becomes "1.02": leading zeros of the major part are trimmed
             // and the minor part is kept as two digits.
-            _isinterface = false;
+            _isinterface = pars[0].Substring(3) == "X";
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Quabera
             102D/TM30/1.0/T/@TM30 Radio Interface                           
             */
 
-            string[] pars = src.Substring(4).Split('/');
+            string[] pars = src.Substring(5).Split('/');
 
             //Name
             _name = pars[0];

@@ -416,7 +416,7 @@ namespace Quabera
         {
             TextBox thisTextbox = sender as TextBox;
             // A valid address immediately replaces _device with a TcpIp device, overriding any
-            // list selection; an invalid one clears the tag but leaves _device as it was.
+            // list selection; an invalid one clears the tag and gives the list selection back.
             if (InterfaceForm.IsValidIp(thisTextbox.Text))
             {
                 thisTextbox.BackColor = Color.LightGreen;
@@ -431,6 +431,7 @@ namespace Quabera
             {
                 thisTextbox.BackColor = Color.LightCoral;
                 thisTextbox.Tag = "";
+                _device = (Device)ReaderList.SelectedItem;
             }
         }
 

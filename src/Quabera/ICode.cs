@@ -29,8 +29,8 @@ namespace Quabera
         public Inventory GetIdRange(ushort start, ushort length, InventoryGetMode mode = (InventoryGetMode.Uid))
         {
             // The protocol takes the last index as an offset: start 0, length 3 sends "0000" +
-            // "0002". A length of 0 sends -1, which formats as "FFFFFFFF".
-            var cmd = "6A22" + start.ToString("X4") + (length - 1).ToString("X4") + ((char)mode);
+            // "0002". A length of 0 sends -1, which formats as "FFFF".
+            var cmd = "6A22" + start.ToString("X4") + ((ushort)(length - 1)).ToString("X4") + ((char)mode);
             string hex = _reader.StxEtxRequest(cmd);
             // The first eight characters of the reply precede the tag records.
             return Inventory.Parse(_reader, TagType.ICode, hex.Substring(8), mode);

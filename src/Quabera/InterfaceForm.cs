@@ -220,13 +220,13 @@ namespace Quabera
             public static readonly WirelessOpMode WifiAccessPoint = new WirelessOpMode(3, "WiFi Access Point");
 
             /// <summary>
-            /// Only these three values can be read back. FromNumValue throws for anything else,
-            /// including WifiAccessPoint's 3.
+            /// Only these four values can be read back. FromNumValue throws for anything else.
             /// </summary>
             private static readonly Dictionary<byte, WirelessOpMode> allModes = new Dictionary<byte, WirelessOpMode>() {
                                                                                                 { Off.NumValue, Off },
                                                                                                 { Bluetooth.NumValue, Bluetooth },
-                                                                                                { WifiClient.NumValue, WifiClient } };
+                                                                                                { WifiClient.NumValue, WifiClient },
+                                                                                                { WifiAccessPoint.NumValue, WifiAccessPoint } };
 
 
             private readonly string _displayStr;
@@ -1305,7 +1305,7 @@ namespace Quabera
 
         private bool HaveValidSettings()
         {
-            if (IsSupportedInterface(HardwareInterface.Ethernet))
+            if (IsSupportedInterface(HardwareInterface.Ethernet) || ((WirelessOpMode)WirelessOpModeComboBox.SelectedItem == WirelessOpMode.WifiClient && StaticRadioButton.Checked))
             {
                 if (!(IsValidIp(this.IPTextBox.Text) && IsValidIp(this.NetmaskTextBox.Text) && IsValidIp(this.GatewayTextBox.Text))
                     || !CheckPortTextBox())
@@ -1420,6 +1420,12 @@ namespace Quabera
         private void WorkerFinished(object sender, RunWorkerCompletedEventArgs e)
         {
             SetBusy(false);
+            if (e.Error != null)
+            {
+                this._msgBox.Close();
+                MessageBox.Show("Saving settings failed: " + e.Error.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             this.DialogResult = DialogResult.OK;
             this._msgBox.Close();
             Close();
@@ -1625,7 +1631,7 @@ namespace Quabera
         {
             var selectedWlanMode = this.WirelessOpModeComboBox.SelectedItem as WirelessOpMode;
             // In WiFi Client mode the network section becomes the WiFi station configuration. Any
-            // other mode hides it.
+            // other mode leaves it to Ethernet and RNDIS, where the reader has them.
             if (selectedWlanMode != null && selectedWlanMode == WirelessOpMode.WifiClient)
             {
                 this.errorProvider.SetError(SelectSsidButton, "");
@@ -1640,8 +1646,8 @@ namespace Quabera
             else
             {
                 this.WifiClientPanel.Visible = false;
-                this.EthernetGroupBox.Visible = false;
-                this.NetworkGroupBox.Visible = false;
+                this.EthernetGroupBox.Visible = IsSupportedInterface(HardwareInterface.Ethernet);
+                this.NetworkGroupBox.Visible = IsSupportedInterface(HardwareInterface.Ethernet) || IsRndisSupported;
             }
         }
 

@@ -74,8 +74,8 @@ namespace Quabera
         public static Inventory Parse(Reader reader, TagType type, string src, InventoryGetMode mode = InventoryGetMode.Uid)
         {
             var result = new Inventory();
-            // Each pass removes one record; a record length of 0 (unknown tag type) would never
-            // shrink src and the loop would not end.
+            // Each pass removes one record; for a tag type of unknown UID length the rest is one
+            // record.
             while (src.Length > 0)
             {
                 Tag tag;
@@ -147,7 +147,7 @@ namespace Quabera
         }
 
         /// <summary>
-        /// Returns the UID length in hex characters, or 0 for types not listed here.
+        /// Returns the UID length in hex characters, or the rest of src for types not listed here.
         /// </summary>
         private static int GetUidLength(TagType type, string src)
         {
@@ -172,7 +172,7 @@ namespace Quabera
                 default:
                     break;
             }
-            return 0;
+            return src.Length;
         }
     }
 }

@@ -820,6 +820,7 @@ namespace Quabera
                     {
                         _log?.Write("Initialization error:"+ex.ToString());
                         Close();
+                        Open(InitStrategy.Default, 9600);
                         tries++;
                         continue;
                     }
@@ -1089,6 +1090,9 @@ namespace Quabera
                         totalcount += count;
                     }
                     catch (TimeoutException) { }   
+                    catch (StxEtxChecksumException) { }
+                    catch (StxEtxFramingException) { }
+                    catch (StxEtxNakException) { }
                 } while (count != 0 && !(_stop && _force));
                 if (RealTimeInventoryFinished != null)
                 {

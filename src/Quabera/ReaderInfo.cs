@@ -147,18 +147,20 @@ namespace Quabera
         private List<string[]> ToListOfNameValueStrings()
         {
             var result = new List<string[]>();
-            // Serial number and port configuration are dereferenced without null checks, so this
-            // relies on Init having read them while connected.
+            // Serial number and port configuration are left out when Init could not read them (the
+            // port configuration then has no power steps).
             if (_reader.IsConnected)
             {
                 result.Add(new[] { "Name", Name });
-                result.Add(new[] { "Serial No", SerialNumber.Serial.ToString() });
+                if (SerialNumber != null)
+                    result.Add(new[] { "Serial No", SerialNumber.Serial.ToString() });
                 result.Add(new[] { "SW-Version", FirmwareVersion });
                 if (AntennaMuxStatus != null)
                 {
                     result.Add(new[] { "Multiplexer status", AntennaMuxStatus.Value.ToString() });
                 }
-                result.AddRange(PortConfiguration.ToList());
+                if (PortConfiguration.MilliwattPerPWRStep != null)
+                    result.AddRange(PortConfiguration.ToList());
                 if (TagBufferCurrentItemCount != null)
                 {
                     result.Add(new[] { "SW-TagCount", TagBufferCurrentItemCount.Value.ToString() });

@@ -33,9 +33,8 @@ namespace Quabera
             Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
             string[] strNames = assembly.GetManifestResourceNames();
             string myRes = Array.Find(strNames, new Predicate<string>(s => s.Contains(name)));
-            Stream sr = assembly.GetManifestResourceStream(myRes);
-
-            return new Icon(sr);
+            using (Stream sr = assembly.GetManifestResourceStream(myRes))
+                return new Icon(sr);
         }
 
 

@@ -101,6 +101,7 @@ namespace Quabera
             char[] chars = new char[] { '\t' };
             StreamReader sr = new StreamReader(_path);
             _command.Clear();
+            using (sr)
             while (!sr.EndOfStream)
             {
                 string line = sr.ReadLine();
@@ -226,7 +227,7 @@ namespace Quabera
             // A frame is complete when it starts with STX and its second-to-last character is ETX,
             // which leaves room for the trailing checksum character. Anything else stays buffered
             // until more data arrives.
-            if (buf.StartsWith("\u0002"))
+            if (buf.StartsWith("\u0002") && buf.Length > 2)
             {
                 if (buf.Substring(buf.Length - 2, 1).Equals("\u0003"))
                 {
@@ -242,8 +243,8 @@ namespace Quabera
                     }
                     else
                     {
-                        // An unknown command gets a NAK reply carrying its own function code and
-                        // error 03. The command must be at least 4 characters long.
+                        // An unknown command gets the reader's error reply (SYN) carrying its own
+                        // function code and error 03. The command must be at least 4 characters long.
                         resp = "\u0016" + "\u0002" + parse.Substring(0,4) + "03" + "\u0003";
                     }
                     // The reply is queued with a checksum byte so the reader's checksum check

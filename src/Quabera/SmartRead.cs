@@ -167,9 +167,9 @@ namespace Quabera
         }
 
         /// <summary>
-        /// Cycles with an empty switch, collecting names until the first name comes back. This
-        /// leaves the original configuration active, and the loop does not end if that name never
-        /// returns.
+        /// Cycles with an empty switch, collecting the names it leaves, until the first one is active
+        /// again. This leaves the original configuration active, and the loop does not end if that
+        /// name never returns.
         /// </summary>
         public string[] GetConfigurations()
         {
@@ -183,7 +183,7 @@ namespace Quabera
                 next = SwitchConfiguration();
                 results.Add(next);                
             }
-            while (first != next);
+            while (first != QueryConfiguration());
 
             return results.ToArray();
         }

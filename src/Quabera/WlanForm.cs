@@ -185,6 +185,7 @@ namespace Quabera
     private void SsidTextBox_TextChanged(object sender, EventArgs e)
     {
       PasswordTextBox.Enabled = !String.IsNullOrEmpty(SsidTextBox.Text);
+      PasswordTextBox_TextChanged(sender, e);
     }
 
     private void PasswordTextBox_TextChanged(object sender, EventArgs e)
@@ -241,7 +242,7 @@ namespace Quabera
             NetworkInterfaceConfig = new NetworkInterfaceConfig(false);
           }
         }
-        catch (StxEtxException ex)
+        catch (Exception ex) when (ex is StxEtxException || ex is TimeoutException)
         {
           mBox.Close();
           DialogResult diares = MessageBox.Show("An error occured during connection test. Try again?", "Error", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
@@ -253,6 +254,7 @@ namespace Quabera
         catch (Exception ex)
         {
           mBox.Close();
+          _reader.ReadTimeout = timeout;
           throw ex;
         }
       } while (retry);

@@ -383,6 +383,7 @@ namespace SMan
             {
                 tb.BackColor = System.Drawing.Color.LightCoral;
                 tb.Tag = "";
+                _device = (Device)ReaderList.SelectedItem;
             } 
         }
 

@@ -82,6 +82,7 @@ namespace SMan
                 // of 80 or more characters keep normal spaces.
                 if (value.Length < 80 )
                 {
+                    value = value.Replace("&", "&amp;");
                     value = value.Replace(" ", "&nbsp;");
                     value = value.Replace("<", "&lt;");
                     value = value.Replace(">", "&gt;");
@@ -252,9 +253,8 @@ namespace SMan
 
                 if (text.Count() > 0)
                 {
-                    // Drops the last two characters, assuming the line ends in "\r\n"; text
-                    // shorter than 2 characters makes Substring throw.
-                    AppendText("<P>" + WebUtility.HtmlEncode(text.Substring(0, text.Length - 2)) + "</P>");
+                    // Drops the line break at the end, if there is one.
+                    AppendText("<P>" + WebUtility.HtmlEncode(text.TrimEnd('\r', '\n')) + "</P>");
                     
                     text = "";
                 }

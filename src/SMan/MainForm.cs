@@ -167,6 +167,7 @@ namespace SMan
                             }
                         }
                     }
+                    else socket.Close();
                 }
                 ConnectionInit();
             }
@@ -691,9 +692,9 @@ namespace SMan
                         ldots = mv.Index;
 
                     // The label runs from just after "[k] " up to the dots. The length ldots -
-                    // Index - Length - 1 drops the bracket (length 3) and one space. For "[A]
+                    // Index - Length - 1 leaves out the bracket (length 3) and one space. For "[A]
                     // Wakeup...." the label is "Wakeup".
-                    webBrowser1.AddHtmlLink(vhtmltd2, line.Substring(mc.Index + 1, 1), "", start + line.Substring(mc.Index + 3, ldots - mc.Index - mc.Length - 1));
+                    webBrowser1.AddHtmlLink(vhtmltd2, line.Substring(mc.Index + 1, 1), "", start + line.Substring(mc.Index + mc.Length + 1, ldots - mc.Index - mc.Length - 1));
                     string disp = mv.Value.Replace("\r\n", "");
                     // The reader's checkbox and radio markers are translated into words. Any other
                     // value is shown as it stands.
@@ -726,7 +727,7 @@ namespace SMan
                     {
                         // More than one hotkey on a line: each further "[k]" is emitted as its own
                         // link, followed by the text up to the next hotkey or up to CRLF.
-                        webBrowser1.AddHtmlLink(vhtmltd2, line.Substring(mc.Index + 1, 1), "", line.Substring(mc.Index + 3, ml[1].Index - 3));
+                        webBrowser1.AddHtmlLink(vhtmltd2, line.Substring(mc.Index + 1, 1), "", line.Substring(mc.Index + 3, ml[1].Index - mc.Index - 3));
                         int i = 1;
                         for (;i<ml.Count-1; i++)
                         {
@@ -1603,9 +1604,9 @@ namespace SMan
 
                     Regex r = new Regex("^[A-Za-z0-9_äÄöÖüÜß]+$", RegexOptions.IgnoreCase);
 
-                    // KeyData.ToString() has a length of 1 only for plain letter and digit keys.
-                    // Names such as "Return" or "Shift, A" are filtered out.
-                    if (r.IsMatch(s) && s.Length == 1)
+                    // KeyData.ToString() is one letter for letter keys and "D" and the digit for
+                    // digit keys. Names such as "Return" or "Shift, A" are filtered out.
+                    if (r.IsMatch(s) && (s.Length == 1 || (s.Length == 2 && s[0] == 'D' && char.IsDigit(s[1]))))
                     {
                         SendChar((byte)(e.KeyValue));
                     }
@@ -1837,8 +1838,11 @@ namespace SMan
                         reader.StxEtxRequest("9101s");
                         reader.SmartRead.Resume();
                     }
-                    // The success message is shown even when no reader is connected and nothing
-                    // was sent.
+                    else
+                    {
+                        MessageBox.Show("No reader connected", "Error importing blacklist!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
+                    }
                     MessageBox.Show("Blacklist was successfully loaded into reader");
                     if (HaveConnectedReader) bgWorker.RunWorkerAsync();
                 }

@@ -352,12 +352,11 @@ namespace FenveLix.FlasherLib
         }
 
         /// <summary>
-        /// Keeps reference-based hashing, so two headers that are equal under Equals can still get
-        /// different hash codes.
+        /// Built from fields that Equals always compares, so equal headers hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _device.GetHashCode() ^ (_majver << 16) ^ (_minver << 8) ^ _build;
         }
 
         public override bool Equals(object obj)

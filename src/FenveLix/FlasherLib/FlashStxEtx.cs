@@ -242,7 +242,7 @@ namespace FenveLix.FlasherLib {
                 return status;
             }
             catch (Quabera.StxEtxException) {
-                return StatusCode.FL_STAT_ERASE_FAILED;
+                return StatusCode.FL_STAT_INVALIDATE_FAILED;
             }
         }
 
@@ -308,7 +308,7 @@ namespace FenveLix.FlasherLib {
                 retry++;
                 Log("Record #" + num + ": Retry #" + retry + " initiated.");
 
-            } while (retry <= MAX_RETRIES_LOAD_RECORD + 1);
+            } while (retry <= MAX_RETRIES_LOAD_RECORD);
 
             // Reached only when every attempt ended in a checksum error or an exception.
             return StatusCode.FL_STAT_LOAD_FAILED;
@@ -425,7 +425,7 @@ namespace FenveLix.FlasherLib {
                 retry++;
                 Log("Chunk #" + num + ": Retry #" + retry + " initiated.");
 
-            } while (retry <= MAX_RETRIES_LOAD_RECORD + 1);
+            } while (retry <= MAX_RETRIES_LOAD_RECORD);
 
             return StatusCode.FL_STAT_LOAD_FAILED;
         }

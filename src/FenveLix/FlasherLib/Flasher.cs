@@ -262,7 +262,7 @@ namespace FenveLix.FlasherLib
 						if (result != FlasherStatus.SUCCESSFUL && result != FlasherStatus.SKIPPED) {
 							return result;
 						}
-						didUpdateMainFirmware = (result == FlasherStatus.SUCCESSFUL);
+						didUpdateMainFirmware |= (result == FlasherStatus.SUCCESSFUL);
 					}
 				}
 
@@ -656,6 +656,7 @@ namespace FenveLix.FlasherLib
 				if (d.Name == originalDevice.Name && d.Port == originalDevice.Port) {
 					// Usually "0-0000" expected with matching port name, but the device may have different name 
 					// or be a demo device.
+					usbDevices.Clear();
 					usbDevices.Add(d);
 					break;
 				}

@@ -75,8 +75,18 @@ namespace FenveLix.FlasherLib
                 if (Char.IsDigit(srec.ElementAt(1)))
                 {
                     int sx = getSxFromSrec(srec);
-                    // S0-S3 and S7-S9 are kept; any other type, such as S5 or S6, is checked and
-                    // then dropped.
+                    // The count field covers the address, data and checksum bytes, so it must
+                    // equal the hex pairs after the first 4 chars.
+                    if (getByteCountFromSrec(srec) != (srec.Length - 4) / 2)
+                    {
+                        throw new FlashPageHeaderException("Record size mismatch in Motorola-S file");
+                    }
+                    if (calcSrecCheck(srec) != 0)
+                    {
+                        throw new FlashPageHeaderException("Checksum error in Motorola-S file");
+                    }
+                    // Every record is checked; S0-S3 and S7-S9 are kept, any other type, such as
+                    // S5 or S6, is dropped.
                     if ((sx >= 0 && sx < 4) || (sx > 6 && sx < 10))
                     {
                         if (sx > 0 && sx < 4)
@@ -101,16 +111,6 @@ namespace FenveLix.FlasherLib
                     }
                     else
                     {
-                        // The count field covers the address, data and checksum bytes, so it must
-                        // equal the hex pairs after the first 4 chars.
-                        if (getByteCountFromSrec(srec) != (srec.Length - 4) / 2)
-                        {
-                            throw new FlashPageHeaderException("Record size mismatch in Motorola-S file");
-                        }
-                        if (calcSrecCheck(srec) != 0)
-                        {
-                            throw new FlashPageHeaderException("Checksum error in Motorola-S file");
-                        }
                         return false;
                     }
 

@@ -87,7 +87,7 @@ namespace FenveLix.FlasherLib
         #region constructor
 
         /// <summary>
-        /// The extension test is case-sensitive, so ".SREC" is rejected. The device name is the
+        /// The extension test ignores case, so ".SREC" is read too. The device name is the
         /// part of the file name before the first dash, in lower case, or empty if there is no
         /// dash.
         /// </summary>
@@ -104,7 +104,7 @@ namespace FenveLix.FlasherLib
             {
                 deviceName = "";
             }
-            switch (extension)
+            switch (extension.ToLower())
             {
                 case ".srec":
                 case ".s28":
@@ -183,14 +183,14 @@ namespace FenveLix.FlasherLib
                             string text = ReadTextFile(stream);
                             try
                             {
-                                releaseNotesDict.Add(GetFileBaseName(fi.Name), text);
+                                releaseNotesDict[GetFileBaseName(fi.Name)] = text;
                             }
                             // except for the version.txt they are named xxxx-version.txt
                             catch (FormatException)
                             {
                                 try
                                 {
-                                    releaseNotesDict.Add(GetDeviceName(fi.Name), text);
+                                    releaseNotesDict[GetDeviceName(fi.Name)] = text;
                                 }
                                 // except for the ReleaseNotes.txt they are named xxxx-ReleaseNotes.txt
                                 catch (FormatException)
@@ -203,9 +203,9 @@ namespace FenveLix.FlasherLib
                     {
                         using (var stream = fi.Open())
                         {
-                            // A bare ReleaseNotes.txt is stored under this file's own device name.
-                            // If that key is already present, Add throws.
-                            releaseNotesDict.Add(deviceName, ReadTextFile(stream));
+                            // A bare ReleaseNotes.txt is stored under this file's own device name,
+                            // replacing notes already stored under that key.
+                            releaseNotesDict[deviceName] = ReadTextFile(stream);
                         }
                     }
                 }
@@ -311,7 +311,9 @@ namespace FenveLix.FlasherLib
         internal FlashPageHeader[] ReOrderMainFw(FlashPageHeader[] pghdInstalledMainFw)
         {
             // Puts the parts left over from the last ordering back in play before ordering again.
-            // This needs OrderMainFw to have run before, so unusedMainFw is set.
+            // This needs OrderMainFw to have run before, so unusedMainFw is set. Slots left empty
+            // by that ordering are dropped first.
+            MainFw.RemoveAll(fw => fw == null);
             MainFw.AddRange(unusedMainFw);
             return OrderMainFw(pghdInstalledMainFw);
         }

@@ -110,7 +110,7 @@ namespace FenveLix.FlasherLib
         /// </summary>
         public bool IsCompatibleWith(FlashPageHeader pghMainFw)
         {
-            if (pghMainFw == null || !deviceInfo.Equals(pghMainFw.DeviceName))
+            if (pghMainFw == null || deviceInfo == null || !deviceInfo.Equals(pghMainFw.DeviceName))
             {
                 return false;
             }
@@ -134,7 +134,7 @@ namespace FenveLix.FlasherLib
         /// </summary>
         internal bool IsIdenticalWith(VersionInfo otherArchiveVersion)
         {
-            if (!deviceInfo.Equals(otherArchiveVersion.SysName))
+            if (deviceInfo == null || !deviceInfo.Equals(otherArchiveVersion.SysName))
             {
                 return false;
             }

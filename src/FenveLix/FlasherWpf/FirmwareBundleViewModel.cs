@@ -263,6 +263,11 @@ namespace FenveLix.FlasherWpf
                     MainFwInfo1 = firmwareInfos[0];
                     MainFwInfo2 = firmwareInfos[1];
                 }
+                else
+                {
+                    MainFwInfo1 = null;
+                    MainFwInfo2 = null;
+                }
                 if (firmwareInfos.Length > 2)
                 {
                     MainFwInfo3 = firmwareInfos[2];

@@ -580,9 +580,8 @@ namespace FenveLix.FlasherWpf {
         }
 
         private void BgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            // Reading Result rethrows if DoWork threw, and the cast requires PerformUpdate to have
-            // returned a FlasherStatus.
-            var result = (FlasherStatus)e.Result;
+            // An update that threw counts as failed; reading Result would rethrow its exception.
+            var result = e.Error == null ? (FlasherStatus)e.Result : FlasherStatus.FAILED;
             // Clears the in-progress mark whatever the outcome.
             InstalledFirmware.FlagInstallationInProgress(SoftwarePart.None);
             SelectedFirmware.FlagInstallationInProgress(SoftwarePart.None);
@@ -623,12 +622,12 @@ namespace FenveLix.FlasherWpf {
         }
 
         private void SelectedFirmware_Drop(object sender, DragEventArgs e) {
-            // Same extensions as the open dialog; only the first dropped file is checked, and the
-            // match is case-sensitive, so ".ZIP" is ignored.
+            // Same extensions as the open dialog; only the first dropped file is checked, in any
+            // case, so ".ZIP" is taken too.
             var fileExtentions = new List<string> { ".zip", ".sfw", ".srec", ".s28" };
             if (e.Data.GetDataPresent(DataFormats.FileDrop)) {
                 var paths = e.Data.GetData(DataFormats.FileDrop, true) as string[];
-                if (paths != null && fileExtentions.Contains(Path.GetExtension(paths[0])))
+                if (paths != null && fileExtentions.Contains(Path.GetExtension(paths[0]).ToLower()))
                     InspectSelectedFileAndShowInfo(paths[0]);
             }
         }
