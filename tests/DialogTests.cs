@@ -185,15 +185,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// A USB reader on the simulator with the stand-in's data; each given line replaces the
-        /// line of its command, and a command alone removes it.
+        /// A USB reader on the simulator with the stand-in's data changed by the given lines.
         /// </summary>
         private static Reader SimulatedReader(params string[] lines)
         {
-            string data = Path.GetTempFileName();
-            var commands = lines.Select(l => l.Split('\t')[0]).ToList();
-            File.WriteAllLines(data, File.ReadAllLines(StandInFixture.DataFile).Where(l => !commands.Contains(l.Split('\t')[0])).Concat(lines.Where(l => l.Contains('\t'))));
-            return new Reader(new Device { Port = data, Type = ConnectionType.Usb });
+            return new Reader(new Device { Port = StandInFixture.DataWith(lines), Type = ConnectionType.Usb });
         }
 
         [Fact]
@@ -236,9 +232,7 @@ namespace Tests
         [Fact]
         public void WlanIsScannedTestedAndSelected()
         {
-            string data = Path.GetTempFileName();
-            File.WriteAllLines(data, File.ReadAllLines(StandInFixture.DataFile).Concat(new[] { "10A303LAB06SECRET\t10A3001C0A80164FFFFFF00C0A80101" }));
-            var reader = new Reader(new Device { Port = data, Type = ConnectionType.Usb });
+            var reader = SimulatedReader("10A303LAB06SECRET\t10A3001C0A80164FFFFFF00C0A80101");
             var wlan = new WlanForm(reader);
             bool tested = false;
             using (new Ui(form =>

@@ -20,18 +20,16 @@ namespace Tests
         [Fact]
         public void IniConfigurationIsExportedAndImported()
         {
-            string dir = Path.GetTempPath(), data = Path.GetTempFileName(), ini = Path.Combine(dir, Path.GetRandomFileName() + ".ini");
-            var lines = File.ReadAllLines(StandInFixture.DataFile).Where(l => !l.StartsWith("1004\t")).ToList();
-            lines.Add("1004\t1004107610771092109310941095");
-            lines.Add("1092SMART/DEFAULT.INI\t1092");
-            lines.Add("1093\t1093[ID] S_NAME=\"Default\" S_DEV_NAME=SIR5000" + string.Concat(Enumerable.Repeat("||1093", 11)));
-            lines.Add("1094SMART/DEFAULT.INI\t1094");
-            lines.Add("1095*\t1095");
-            // two configurations: a switch answers the one it leaves
-            lines.Add("1076\t1076Default||1076Lab||1076Default");
-            lines.Add("1077\t1077Default||1077Lab");
-            File.WriteAllLines(data, lines);
-            var standIn = new StandIn(data);
+            string ini = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ini");
+            var standIn = new StandIn(StandInFixture.DataWith(
+                "1004\t1004107610771092109310941095",
+                "1092SMART/DEFAULT.INI\t1092",
+                "1093\t1093[ID] S_NAME=\"Default\" S_DEV_NAME=SIR5000" + string.Concat(Enumerable.Repeat("||1093", 11)),
+                "1094SMART/DEFAULT.INI\t1094",
+                "1095*\t1095",
+                // two configurations: a switch answers the one it leaves
+                "1076\t1076Default||1076Lab||1076Default",
+                "1077\t1077Default||1077Lab"));
             standIn.Start();
             var messages = new List<string>();
             var configurations = new List<string>();
@@ -64,9 +62,7 @@ namespace Tests
         [Fact]
         public void FlasherConnectorClosesAReaderItCannotUse()
         {
-            string data = Path.GetTempFileName();
-            File.WriteAllLines(data, File.ReadAllLines(StandInFixture.DataFile).Where(l => !l.StartsWith("1004\t")));
-            var standIn = new StandIn(data);
+            var standIn = new StandIn(StandInFixture.DataWith("1004"));
             standIn.Start();
             try
             {

@@ -105,9 +105,7 @@ namespace Tests
         [Fact]
         public void ReaderInfoLeavesOutWhatABadReplyKeptFromIt()
         {
-            string data = Path.GetTempFileName();
-            File.WriteAllLines(data, File.ReadAllLines(StandInFixture.DataFile).Select(l => l.StartsWith("1019\t") ? "1019\t1019\u0003x" : l));
-            var info = new Reader(data).GetReaderInfo();
+            var info = new Reader(StandInFixture.DataWith("1019\t1019\u0003x")).GetReaderInfo();
             Assert.Equal(new[] { "Name", "SW-Version" }, info.InfoAsNameValueStrings.Select(row => row[0]));
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using DeviceStandIn;
 using Xunit;
 
@@ -20,6 +21,18 @@ namespace Tests
         {
             PointDiscoveryHere();
             _standIn.Start();
+        }
+
+        /// <summary>
+        /// A copy of the stand-in's data in which each given line replaces the line of its
+        /// command, and a command alone removes it.
+        /// </summary>
+        public static string DataWith(params string[] lines)
+        {
+            string data = Path.GetTempFileName();
+            var commands = lines.Select(l => l.Split('\t')[0]).ToList();
+            File.WriteAllLines(data, File.ReadAllLines(DataFile).Where(l => !commands.Contains(l.Split('\t')[0])).Concat(lines.Where(l => l.Contains('\t'))));
+            return data;
         }
 
         /// <summary>
