@@ -1,398 +1,207 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
+using System.Globalization;
 using System.IO;
-using FenveLix;
+using System.Linq;
 
 namespace FenveLix.FlasherLib
 {
     /// <summary>
-    /// Thrown when firmware file is of unsupported type
+    /// Loads the lines of an S-record image and finds the page header in them. Any malformed line,
+    /// or a missing header, throws FlashPageHeaderException from the constructor.
     /// </summary>
-    public class UnsupportedFirmwareFileException : Exception
+    public class FlasherHexFile
     {
-        public UnsupportedFirmwareFileException(string extension)
-            : base("Unsupported firmware file type " + extension + ".")
-        {
-        }
-    }  
-    
-    /// <summary>
-    /// Firmware component
-    /// </summary>
-    public class FirmwareComponent : IFirmwareComponent
-    {
-        public string FileName { get; set; }
-        public string ReleaseNotes { get; set; }
-
-        public FlasherHexFile HexFile { get; set; }
-
-        public FirmwareComponent(string fileName, FlasherHexFile hexFile)
-        {
-            this.FileName = fileName;
-            this.HexFile = hexFile;
-        }
-    }
-
-    /// <summary>
-    /// Resource pack component
-    /// </summary>
-    public class ResourceComponent : IFirmwareComponent
-    {
-        public string FileName { get; set; }
-        public string ReleaseNotes { get; set; }
-
-        public ResourceArchive ResourceArchive { get; set; }        
-    }
-
-    public class FirmwareFile
-    {
-        #region types
-
-        public enum FileType
-        {
-            Unknown,
-            SREC,
-            ZIP
-        }
-
-        #endregion
-
-        #region public props
-
-        public FileType Type { get; private set; }
-
-        public FirmwareComponent BootloaderFw { get; private set; }
-
-        public FirmwareComponent InterfaceFw { get; private set; }
-
-        public List<FirmwareComponent> MainFw { get; private set; }       
-
-        public ResourceComponent ResourcePack { get; private set; }
-
-        public string License {get; private set; }
-
-        public bool IsBootloaderOnly
-        {
-            get
-            {
-                return  BootloaderFw != null && InterfaceFw == null && MainFw.Count == 0;
-            }
-        }
-
-        #endregion       
-
-        private List<FirmwareComponent> unusedMainFw;
-
-        #region constructor
+        public FlashPageHeader Pghd { get; private set; }
+        public List<string> Lines { get; private set; }
 
         /// <summary>
-        /// The extension test ignores case, so ".SREC" is read too. The device name is the
-        /// part of the file name before the first dash, in lower case, or empty if there is no
-        /// dash.
+        /// Address-size digit of the data records (1..3) seen so far. Zero until the first S1/S2/S3
+        /// record is read.
         /// </summary>
-        public FirmwareFile(string filePath)
+        private int _sx;
+        private int _width;
+
+        private FlasherHexFile()
         {
-            InterfaceFw = null;
-            MainFw = new List<FirmwareComponent>();
-            string extension = Path.GetExtension(filePath);
-            try
+            Lines = new List<string>();
+        }
+
+        public FlasherHexFile(Stream stream) : this()
+        {
+
+            using (StreamReader line = new StreamReader(stream))
             {
-                deviceName = GetDeviceName(Path.GetFileName(filePath));
+                Read(line);
             }
-            catch (FormatException)
+            Validate();
+        }
+
+        public FlasherHexFile(string filePath) : this()
+        {
+
+            using (StreamReader line = new StreamReader(filePath))
             {
-                deviceName = "";
+                Read(line);
             }
-            switch (extension.ToLower())
+            Validate();
+        }
+
+        private void Read(StreamReader streamReader)
+        {
+            string line;
+            while ((line = streamReader.ReadLine()) != null)
             {
-                case ".srec":
-                case ".s28":
-                    this.Type = FileType.SREC;
-                    HandleSrecFile(Path.GetFileNameWithoutExtension(filePath), new FlasherHexFile(filePath));
-                    break;
-                case ".zip":
-                case ".sfw":
-                    this.Type = FileType.ZIP;
-                    // A .zip or .sfw whose name contains "-mres-" is a resource pack as a whole,
-                    // not a container of parts.
-                    if (IsResourceArchive(filePath))
+                if (validateSrecLine(line))
+                    Lines.Add(line);
+            }
+        }
+
+        /// <summary>
+        /// Must run after Read, because it relies on _sx having been set from the data records.
+        /// </summary>
+        private void Validate()
+        {
+            int hdrStart = FindPghdStart(_sx, 0L);
+            Pghd = ExtractHeader(_sx, hdrStart);
+        }
+
+        private bool validateSrecLine(string srec)
+        {
+            // Lines shorter than 4 chars, or not starting with S or X, make the whole file invalid
+            // instead of being skipped.
+            if (srec.Length >= 4 && (srec.StartsWith("S") || srec.StartsWith("X")))
+            {
+                if (Char.IsDigit(srec.ElementAt(1)))
+                {
+                    int sx = getSxFromSrec(srec);
+                    // The count field covers the address, data and checksum bytes, so it must
+                    // equal the hex pairs after the first 4 chars.
+                    if (getByteCountFromSrec(srec) != (srec.Length - 4) / 2)
                     {
-                        HandleResourceArchive(Path.GetFileNameWithoutExtension(filePath), new ResourceArchive(filePath));
+                        throw new FlashPageHeaderException("Record size mismatch in Motorola-S file");
+                    }
+                    if (calcSrecCheck(srec) != 0)
+                    {
+                        throw new FlashPageHeaderException("Checksum error in Motorola-S file");
+                    }
+                    // Every record is checked; S0-S3 and S7-S9 are kept, any other type, such as
+                    // S5 or S6, is dropped.
+                    if ((sx >= 0 && sx < 4) || (sx > 6 && sx < 10))
+                    {
+                        if (sx > 0 && sx < 4)
+                        {
+                            // Mixing S1, S2 and S3 records in one file is rejected, because header
+                            // search and extraction use a single address size.
+                            if (_sx > 0 && _sx != sx)
+                            {
+                                throw new FlashPageHeaderException("Ambiguous Motorola-S file");
+                            }
+                            _sx = sx;
+                        }
+                        // Payload bytes = line length minus type, count and address chars, minus 2
+                        // for the checksum. For example, S1 with a 16-byte payload is 4+4+32+2 =
+                        // 42 chars, and (42-10)/2 = 16.
+                        int width = (srec.Length - (6 + _sx * 2 + 2)) / 2;
+                        if (sx != 0 && width > _width)
+                        {
+                            _width = width;
+                        }
+                        return true;
                     }
                     else
                     {
-                        ReadZipArchive(filePath);
+                        return false;
                     }
-                    break;
-                default:
-                    throw new UnsupportedFirmwareFileException(extension);
-            }
-        }
 
-        #endregion
-
-        private void HandleSrecFile(string fileName, FlasherHexFile hexFile)
-        {
-            // The order of checks matters. A page marked as boot sector wins over the interface
-            // flag, and anything else counts as a main part. A later boot or interface part
-            // replaces an earlier one, while main parts all pile up.
-            if (hexFile.Pghd.IsBootSector == true)
-            {
-                BootloaderFw = new FirmwareComponent(fileName, hexFile);
-            }
-            else if (hexFile.Pghd.IsInterface == true)
-            {
-                InterfaceFw = new FirmwareComponent(fileName, hexFile);
-            }
-            else
-            {
-                MainFw.Add(new FirmwareComponent(fileName, hexFile));
-            }
-        }   
-
-        private void ReadZipArchive(string filePath)
-        {
-            Dictionary<string, string> releaseNotesDict = new Dictionary<string, string>();
-            using (System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(filePath))
-            {
-                foreach (var fi in archive.Entries)
-                {
-                    if (fi.FullName.EndsWith(".srec", StringComparison.OrdinalIgnoreCase) || fi.FullName.EndsWith(".s28", StringComparison.OrdinalIgnoreCase))
-                    {
-                        using (var stream = fi.Open())
-                        {
-                            HandleSrecFile(fi.Name, new FlasherHexFile(stream));
-                        }
-                    }
-                    else if (fi.FullName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase) && IsResourceArchive(fi.FullName))
-                    {
-                        HandleResourceArchive(fi.Name, new ResourceArchive(fi));
-                    }
-                    else if (fi.Name.ToLower() == "license.txt")
-                    {
-                        using (var stream = fi.Open())
-                        {
-                            License = ReadTextFile(stream);
-                        }
-                    }
-                    else if (fi.FullName.EndsWith("-ReleaseNotes.txt") || fi.FullName.EndsWith("-version.txt"))
-                    {
-                        using (var stream = fi.Open())
-                        {
-                            string text = ReadTextFile(stream);
-                            try
-                            {
-                                releaseNotesDict[GetFileBaseName(fi.Name)] = text;
-                            }
-                            // except for the version.txt they are named xxxx-version.txt
-                            catch (FormatException)
-                            {
-                                try
-                                {
-                                    releaseNotesDict[GetDeviceName(fi.Name)] = text;
-                                }
-                                // except for the ReleaseNotes.txt they are named xxxx-ReleaseNotes.txt
-                                catch (FormatException)
-                                {
-                                }
-                            }
-                        }
-                    }
-                    else if (fi.Name == "ReleaseNotes.txt")
-                    {
-                        using (var stream = fi.Open())
-                        {
-                            // A bare ReleaseNotes.txt is stored under this file's own device name,
-                            // replacing notes already stored under that key.
-                            releaseNotesDict[deviceName] = ReadTextFile(stream);
-                        }
-                    }
                 }
             }
-            // Runs only after every entry has been read, so notes and parts can appear in any
-            // order inside the archive.
-            LinkFwComponentWithReleaseNotes(releaseNotesDict);
+            throw new FlashPageHeaderException("Not a valid Motorola-S file");
         }
 
-        private void LinkFwComponentWithReleaseNotes(Dictionary<string, string> releaseNotesDict)
+        private int getSxFromSrec(string srec)
         {
-            if (InterfaceFw != null)
-            {
-                LinkFwComponentWithReleaseNotes(InterfaceFw, releaseNotesDict);
-            }
-            foreach (FirmwareComponent fwItem in MainFw)
-            {
-                LinkFwComponentWithReleaseNotes(fwItem, releaseNotesDict);
-            }
-            if (ResourcePack != null)
-            {
-                LinkFwComponentWithReleaseNotes(ResourcePack, releaseNotesDict);
-            }
-            // in some ZIP files main fw ReleaseNotes file was not named <DeviceType>-main1.txt
-            if (MainFw.Count > 0 && MainFw[0].ReleaseNotes == null)
-            {
-                if (releaseNotesDict.ContainsKey(deviceName))
-                {
-                    MainFw[0].ReleaseNotes = releaseNotesDict[deviceName];
-                }
-            }
-        }
-		
-        private void LinkFwComponentWithReleaseNotes(IFirmwareComponent fwItem, Dictionary<string, string> releaseNotesDict)
-        {
-            if (fwItem != null)
-            {
-                try
-                {
-                    // The component's first two dash-separated parts must equal a notes key. Names
-                    // with fewer than two dashes are skipped.
-                    string key = GetFileBaseName(fwItem.FileName);
-                    if(releaseNotesDict.ContainsKey(key))
-                    {
-                        fwItem.ReleaseNotes = releaseNotesDict[key];
-                    }
-                }
-                catch (FormatException)
-                {
-                }
-            }
+            return (int)Char.GetNumericValue(srec.ElementAt(1));
         }
 
-
-        private void HandleResourceArchive(string fileName, ResourceArchive archive)
+        private int getByteCountFromSrec(string srec)
         {
-            ResourcePack = new ResourceComponent { FileName = fileName, ResourceArchive = archive };
+            return int.Parse(srec.Substring(2, 2), NumberStyles.HexNumber);
         }
 
         /// <summary>
-        /// Put firmware contained in file into the same order as installed on device. 
+        /// Sums all bytes from the count field to the end, checksum included. A correct record sums
+        /// to 0xFF, so the result is 0.
         /// </summary>
-        internal FlashPageHeader[] OrderMainFw(FlashPageHeader[] pghdInstalledMainFw)
+        private int calcSrecCheck(string record)
         {
-            List<FirmwareComponent> orderedMainFw = new List<FirmwareComponent>();
-            for (int i = 0; i < pghdInstalledMainFw.Length; i++)
+            int sum = 0;
+            for (int i = 1; i < record.Length / 2; i++)
             {
-                if (pghdInstalledMainFw[i] != null)
-                {
-                    orderedMainFw.Add(FindMatchingMainFw(pghdInstalledMainFw[i]));
-                }
-                else
-                {
-                    orderedMainFw.Add(null);
-                }
+                sum += int.Parse(record.Substring(i * 2, 2), NumberStyles.HexNumber);
+                sum &= 0xFF;
             }
-            for (int i = 0; i < pghdInstalledMainFw.Length; i++)
+            return (~sum) & 0xFF;
+        }
+
+        /// <summary>
+        /// Returns the index of the header's line in Lines, X lines included.
+        /// </summary>
+        private int FindPghdStart(int sx, long hdraddr)
+        {
+            int lineNum = 0;
+            foreach (string thisLine in Lines)
             {
-                if (orderedMainFw[i] == null)
+                if (thisLine.ElementAt(0) == 'S')
                 {
-                    if (MainFw.Count > 0)
+                    // Looks for data that starts with the ASCII bytes of "PGHD" right after the
+                    // address field.
+                    if (thisLine.Substring(6 + sx * 2).StartsWith("50474844"))
                     {
-                        orderedMainFw[i] = MainFw[0];
-                        MainFw.RemoveAt(0);
+                        // An hdraddr of 0 accepts the first match. Otherwise the address field
+                        // must start with hdraddr formatted to 2+2*sx hex digits.
+                        if ((hdraddr == 0) || (thisLine.Substring(4).StartsWith(hexToStringL(hdraddr, 2 + sx * 2))))
+                        {
+                            return lineNum;
+                        }
                     }
                 }
+                lineNum++;
             }
-            // Remember firmware for unoccupied spaces
-            unusedMainFw = MainFw;
-            
-            MainFw = orderedMainFw;
-
-            FlashPageHeader[] mainFwPghd = new FlashPageHeader[MainFw.Count];
-            for (int i = 0; i < MainFw.Count; i++)
-            {
-                // A slot with no part yields a null header at the same index.
-                mainFwPghd[i] = MainFw[i]?.HexFile.Pghd;
-            }
-            return mainFwPghd;
+            throw new FlashPageHeaderException("Page Header not found");
         }
 
-        // In case user chooses different device, the unused also firmware has to be rearranged
-        internal FlashPageHeader[] ReOrderMainFw(FlashPageHeader[] pghdInstalledMainFw)
+        private FlashPageHeader ExtractHeader(int sx, int hdrstart)
         {
-            // Puts the parts left over from the last ordering back in play before ordering again.
-            // This needs OrderMainFw to have run before, so unusedMainFw is set. Slots left empty
-            // by that ordering are dropped first.
-            MainFw.RemoveAll(fw => fw == null);
-            MainFw.AddRange(unusedMainFw);
-            return OrderMainFw(pghdInstalledMainFw);
-        }
+            // Address field of the header line, left-padded and cut to 8 hex digits. For example,
+            // "1234" becomes "00001234". The result is not used afterwards.
+            string thisLine = Lines[hdrstart].Substring(4, 2 + sx * 2);
+            thisLine = "0000" + thisLine;
+            thisLine = thisLine.Substring(thisLine.Length - 8, 8);
 
-
-        private FirmwareComponent FindMatchingMainFw(FlashPageHeader pghdInstalledMainFw)
-        {
-            FirmwareComponent matchingFw = null;
-            foreach (FirmwareComponent fw in MainFw)
+            int lineNum = 0;
+            string data = "";
+            // Data is joined as hex text, two chars per byte, so MAX_SIZE 1024 caps it at about
+            // 512 bytes. Data from later records is appended whether or not the addresses are
+            // contiguous.
+            while ((data.Length < FlashPageHeader.MAX_SIZE) && (hdrstart + lineNum < Lines.Count))
             {
-                // The first match wins, and it is removed so it cannot fill a second slot.
-                if (fw.HexFile.Pghd.DeviceTypeIdMatches(pghdInstalledMainFw))
+                string srec = Lines[hdrstart + lineNum];
+                if (srec.StartsWith("S" + sx))
                 {
-                    matchingFw = fw;
-                    break;
+                    int nStart = 6 + sx * 2;
+                    // Removes the type, count and address at the front and the 2-char checksum at
+                    // the end.
+                    data += srec.Substring(nStart, srec.Length - 2 - nStart);
                 }
+                lineNum++;
             }
-            if (matchingFw != null)
-            {
-                MainFw.Remove(matchingFw);
-            }
-            return matchingFw;
-        }
-        #region static
-
-        private static string ReadTextFile(Stream stream)
-        {
-            string data = null;
-            // Disposing the reader also closes the stream it was given.
-            using (StreamReader sr = new StreamReader(stream))
-            {
-                data = sr.ReadToEnd();
-            }
-            return data;
-        }
-		
-		// Used for storing the fw file's zero part.
-        private readonly string deviceName;
-
-		/// <summary>
-		/// All firmware files have format
-		/// &lt;devicetype&gt;-&lt;whatever else&gt;
-		/// returns the first two dash separated parts.
-		/// device type is everything until the first dash. 
-		/// </summary>
-        private static string GetFileBaseName(string fileName)
-        {
-            string[] parts = fileName.Split('-');
-            // Requires at least two dashes. For example "abc-main1-2.srec" gives "abc-main1",
-            // while "abc-main1.srec" throws FormatException.
-            if (parts.Length > 2)
-            {
-                return parts[0] + "-" + parts[1];
-            }
-            throw new FormatException();
-        }
-		
-		/// <summary>
-		/// All firmware files have format
-		/// &lt;devicetype&gt;-&lt;whatever else&gt;
-		/// returns &lt;devicetype&gt; in lower case.
-		/// device type  is everything until the first dash. 
-		/// </summary>
-        private static string GetDeviceName(string fileName)
-        {
-            string[] parts = fileName.Split('-');
-            // Requires at least one dash. For example "ABC-x.zip" gives "abc".
-            if (parts.Length > 1)
-            {
-                return parts[0].ToLower();
-            }
-            throw new FormatException();
+            return new FlashPageHeader(data);
         }
 
-        private static bool IsResourceArchive(string filePath)
+        private static string hexToStringL(long value, int digits)
         {
-            return Path.GetFileName(filePath).Contains("-mres-");
+            return value.ToString("X" + digits);
         }
-
-        #endregion
     }
 }
