@@ -105,14 +105,14 @@ namespace FenveLix
             // Set filter options and filter index.
             string type = "";
             SaveFileDialog sfd = new SaveFileDialog();
-            // Function 4200 selects the .srp checksummed profile format. Other devices use plain
+            // Function 0x1068 selects the .srp checksummed profile format. Other devices use plain
             // ini text.
-            if (_device.SupportsFunction(4200))
+            if (_device.SupportsFunction(Supports.Fn_GetConfigB))
                 sfd.Filter = "SmartRead configuration files (*.srp)|*.srp|All files (*.*)|*.*";
             else
             {
                 sfd.Filter = "SmartRead configuration files (*.ini)|*.ini|All files (*.*)|*.*";
-                // Non-4200 devices export a chosen ini section. The returned type also becomes the
+                // Other devices export a chosen ini section. The returned type also becomes the
                 // default file name.
                 type = _device.MessageBoxSelectSmartReadConig();
                 if (type == "") return;     // user discarded selection of parameters
@@ -127,7 +127,7 @@ namespace FenveLix
                 {
                     try
                     {
-                        if (_device.SupportsFunction(4200))
+                        if (_device.SupportsFunction(Supports.Fn_GetConfigB))
                         {
                             string spData = _device.getSmartReadConfig("");
                             string Name = _device.Name();
@@ -294,7 +294,7 @@ namespace FenveLix
         {
             // Set filter options and filter index.
             OpenFileDialog ofd = new OpenFileDialog();
-            if (_device.SupportsFunction(4200))
+            if (_device.SupportsFunction(Supports.Fn_GetConfigB))
                 ofd.Filter = "SmardRead configuration files (*.srp)|*.srp|All files (*.*)|*.*";
             else
                  ofd.Filter = "SmardRead configuration files (*.ini)|*.ini|All files (*.*)|*.*";
@@ -320,7 +320,7 @@ namespace FenveLix
                         }
                         sr.Close();
                         ErrorMsg = "Can not send configuration to devic! \r\nDetails: ";
-                        if (_device.SupportsFunction(4200))
+                        if (_device.SupportsFunction(Supports.Fn_GetConfigB))
                         {
                             // Data is expected on the sixth line, following the export layout. A
                             // file shorter than six lines throws here and the catch reports it

@@ -991,7 +991,7 @@ namespace FenveLix.FlasherLib
 
 		private bool IsSht9000()
 		{
-			return (pghdCurrMainFw[0] != null && pghdCurrMainFw[0].DeviceTypeId == 50);
+			return (pghdCurrMainFw[0] != null && pghdCurrMainFw[0].DeviceTypeId == (int)ReaderType.SHT9000);
 		}
 
 		internal string GetFwLicense()

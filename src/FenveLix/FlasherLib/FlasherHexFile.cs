@@ -30,9 +30,9 @@ namespace FenveLix.FlasherLib
         public FlasherHexFile(Stream stream) : this()
         {
 
-            using (StreamReader line = new StreamReader(stream))
+            using (StreamReader reader = new StreamReader(stream))
             {
-                Read(line);
+                Read(reader);
             }
             Validate();
         }
@@ -40,9 +40,9 @@ namespace FenveLix.FlasherLib
         public FlasherHexFile(string filePath) : this()
         {
 
-            using (StreamReader line = new StreamReader(filePath))
+            using (StreamReader reader = new StreamReader(filePath))
             {
-                Read(line);
+                Read(reader);
             }
             Validate();
         }
