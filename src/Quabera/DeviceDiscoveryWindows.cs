@@ -114,8 +114,8 @@ namespace Quabera
                     {
                         if (keys[2].StartsWith(prefix, System.StringComparison.OrdinalIgnoreCase))
                         {
-                            var scemkeys = regsub.Name.Split('\\');
-                            dev.ParseSerialString(scemkeys[6]);
+                            var subKeyPath = regsub.Name.Split('\\');
+                            dev.ParseSerialString(subKeyPath[6]);
                             break;
                         }
                     }

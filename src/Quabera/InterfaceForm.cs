@@ -14,16 +14,15 @@ namespace Quabera
         #region -------- Helper Class Definitions --------
 
         /// <summary>
-        /// Interface kinds with their bit in the HW_INTERFACES bitmask. The numbers match the
-        /// HW_INTERFACE_* constants.
+        /// Interface kinds with their bit in the HW_INTERFACES bitmask.
         /// </summary>
         private class HardwareInterface
         {
-            public static readonly HardwareInterface RS232 = new HardwareInterface(1, "RS232");
-            public static readonly HardwareInterface USB = new HardwareInterface(2, "USB");
-            public static readonly HardwareInterface Ethernet = new HardwareInterface(4, "Ethernet");
-            public static readonly HardwareInterface Bluetooth = new HardwareInterface(8, "Bluetooth");
-            public static readonly HardwareInterface WIFI = new HardwareInterface(16, "WiFi");
+            public static readonly HardwareInterface RS232 = new HardwareInterface(HW_INTERFACE_RS232, "RS232");
+            public static readonly HardwareInterface USB = new HardwareInterface(HW_INTERFACE_USB, "USB");
+            public static readonly HardwareInterface Ethernet = new HardwareInterface(HW_INTERFACE_ETHERNET, "Ethernet");
+            public static readonly HardwareInterface Bluetooth = new HardwareInterface(HW_INTERFACE_BT, "Bluetooth");
+            public static readonly HardwareInterface WIFI = new HardwareInterface(HW_INTERFACE_WIFI, "WiFi");
 
             private static readonly HardwareInterface[] interfaces = new[] { RS232, USB, Ethernet, Bluetooth, WIFI };
 
@@ -328,7 +327,7 @@ namespace Quabera
         /// <summary>
         /// Minimum USB mode bitmask, the CDC bit.
         /// </summary>
-        private const uint MINIMUM_USB_MODE_SUPPORT = 1u;
+        private const uint MINIMUM_USB_MODE_SUPPORT = HW_USB_MODE_CDC;
 
         #region ----- Form fields
 

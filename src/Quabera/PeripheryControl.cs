@@ -158,10 +158,10 @@ namespace Quabera
             );
 
 
-            _reader.SystemControl.EditSystemSetting((byte)17, daylightStartsInDays);
+            _reader.SystemControl.EditSystemSetting(17, daylightStartsInDays);
             // The offset is stored in whole hours plus a bias of 128, with the daylight hour taken
             // out. For example UTC+1 in summer gives 2 + 128 - 1 = 129.
-            _reader.SystemControl.EditSystemSetting((byte)69, (ushort)((zone.GetUtcOffset(time).TotalHours + 128) - daylightStartsInDays)); //STCName: RTCTimeZoneOffset
+            _reader.SystemControl.EditSystemSetting(69, (ushort)((zone.GetUtcOffset(time).TotalHours + 128) - daylightStartsInDays)); //STCName: RTCTimeZoneOffset
 
             _reader.StxEtxRequest("E002");
         }
@@ -314,16 +314,16 @@ namespace Quabera
             byte noAnt = byte.Parse(responseBuffer.Substring(6, 2), System.Globalization.NumberStyles.HexNumber);
             byte noPWRStep = byte.Parse(responseBuffer.Substring(8, 2), System.Globalization.NumberStyles.HexNumber);            
             
-            List<string> milliwattpPP = new List<string>();
+            List<string> milliwattPerPWRStep = new List<string>();
             
             // Each power step adds four hex digits of milliwatts after the 10-digit header, so
             // step p starts at 10 + 4p.
             for (byte p = 0; p < noPWRStep; p++)
             {
                 string mw = int.Parse(responseBuffer.Substring((10 + (p * 4)), 4), System.Globalization.NumberStyles.HexNumber).ToString();                
-                milliwattpPP.Add(mw);
+                milliwattPerPWRStep.Add(mw);
             }
-            return new PortConfiguration(noInputs, noOCOut, noRelayOut, noAnt, noPWRStep, milliwattpPP.ToArray());
+            return new PortConfiguration(noInputs, noOCOut, noRelayOut, noAnt, noPWRStep, milliwattPerPWRStep.ToArray());
         }
     }
     public struct PortConfiguration

@@ -6,8 +6,6 @@ using System.Net;
 using System.IO;
 using System.Text;
 using System.Net.NetworkInformation;
-using System.Windows.Controls;
-using System.Reflection.Emit;
 
 namespace Quabera
 {
@@ -541,7 +539,7 @@ namespace Quabera
 
         public void TransmitRaw(byte bdata)
         {
-            byte[] data = { (byte)bdata };
+            byte[] data = { bdata };
             TransmitRaw(data);
         }
 
