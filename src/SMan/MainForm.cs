@@ -283,7 +283,7 @@ namespace SMan
                     
                     ToolStripMenuItem_getSMARTReadConfigurations.Enabled = reader.Supports.SmartRead;
                     ToolStripMenuItem_printSMARTReadConfiguration.Enabled = reader.Supports.SmartRead;
-                    ToolStripMenuItem_exportSMARTReadConfiguration.Enabled = reader.Supports.Function(4200) || reader.Supports.Function(4242);
+                    ToolStripMenuItem_exportSMARTReadConfiguration.Enabled = reader.Supports.Function(Supports.Fn_GetConfigB) || reader.Supports.Function(4242);
                     ToolStripMenuItem_importSMARTReadConfiguration.Enabled = reader.Supports.Function(4201) || reader.Supports.Function(4244);
                     ToolStripMenuItem_interfaceSettings.Enabled = true;          //will be disabled later on if device does not match
                     if (reader.Supports.SmartRead) BtMenu.Enabled = true;
@@ -639,21 +639,21 @@ namespace SMan
             string lookfor = @"\{[\w\W]*\}\r\n";
 
             Regex pattern = new Regex(lookfor);
-            Match mvardispon = pattern.Match(line);
-            if (mvardispon.Success) return mvardispon;
+            Match match = pattern.Match(line);
+            if (match.Success) return match;
             else
             {
                 lookfor = @"<[\w\W]*>\r\n";
                 pattern = new Regex(lookfor);
-                mvardispon = pattern.Match(line);
-                if (mvardispon.Success) return mvardispon;
+                match = pattern.Match(line);
+                if (match.Success) return match;
                 else
                 {
                     lookfor = @"\([\W\w]?\)\r\n";
                     pattern = new Regex(lookfor);
-                    mvardispon = pattern.Match(line);
-                    if (mvardispon.Success) return mvardispon;
-                    else return mvardispon;
+                    match = pattern.Match(line);
+                    if (match.Success) return match;
+                    else return match;
                 }
             }
         }
@@ -670,8 +670,8 @@ namespace SMan
                 return;
             }
             /*?Wakeup....................(X)*/
-            string segee = @"\[\w\]";
-            Regex pattern = new Regex(segee);
+            string hotkey = @"\[\w\]";
+            Regex pattern = new Regex(hotkey);
             Match mc = pattern.Match(line);
             Match mv = DispVariable(line);       // ... <x>, ... {..} , ... (..) 
 
@@ -958,7 +958,7 @@ namespace SMan
         /// </summary>
         public void SendCTRLX()
         {
-            byte[] tbuffer = new byte[] { (byte)(24) };
+            byte[] tbuffer = new byte[] { 24 };
             if (HaveConnectedReader) reader.TransmitRaw(tbuffer);
             richTextBox1.scrolltext = false;
         }
@@ -1485,7 +1485,7 @@ namespace SMan
             if(selectedDevice != null && discover == false)
             {
                 //is the reconnected device still there ?
-                if (selectedDevice.Type == ConnectionType.Usb)     //objSenderSTK must be a USB Device/must not be StK411/2520
+                if (selectedDevice.Type == ConnectionType.Usb)     //selectedDevice must be a USB Device/must not be StK411/2520
                 {
                     // USB devices are matched on port and type against a fresh device list,
                     // queried with a 1000 ms limit. Serial ports are assumed to be still present.
@@ -1529,13 +1529,13 @@ namespace SMan
             }
             if (!foundDeviceAgain)
             {
-                StxEtxError dlgSenderINIT_INTERFACE = StxEtxError.None;
+                StxEtxError connectorError = StxEtxError.None;
                 DialogResult dlgres = DialogResult.None;
                 try
                 {
                     reader = UiUtil.DisplayConnector(ref connectiontype,
                                                         ref globalsettings, ref selectedDevice,
-                                                        ref dlgSenderINIT_INTERFACE, ref dlgres,
+                                                        ref connectorError, ref dlgres,
                                                         false, true, true, true,
                                                         new InitStrategy[] { InitStrategy.AssumeSelected, InitStrategy.DetectCurrent });
                     if (dlgres == DialogResult.Abort)
@@ -1543,11 +1543,11 @@ namespace SMan
 
                     // The STX/ETX state follows the connector's result. Other error codes leave
                     // the previous flag as it was.
-                    if (dlgSenderINIT_INTERFACE == StxEtxError.None)
+                    if (connectorError == StxEtxError.None)
                     {
                         NoStxEtxCommandsAllowed = false;
                     }
-                    if (dlgSenderINIT_INTERFACE == StxEtxError.DeviceNotReady)
+                    if (connectorError == StxEtxError.DeviceNotReady)
                     {
                         NoStxEtxCommandsAllowed = true;
                     }
