@@ -18,8 +18,7 @@ namespace Quabera
             // The two parameters are appended directly after "4400s"; the reply minus its
             // four-character prefix is the UID.
             string strResp = _reader.StxEtxRequest("4400s" + param1 + param2).Substring(4);
-            string result = strResp;
-            return result;
+            return strResp;
         }
     }
 }
