@@ -49,7 +49,8 @@ namespace Quabera
             string[] pars = src.Substring(4).Split('/');
 
             //Name
-            if (pars[0].Substring(3) == "X") _name = pars[2]; //for interfaces
+            _isinterface = pars[0].Substring(3) == "X";
+            if (_isinterface) _name = pars[2]; //for interfaces
             else _name = pars[0];//for transponder readers
 
             // Substring(3) needs the first field to be at least three characters long, or it
@@ -60,7 +61,6 @@ namespace Quabera
             _version = pars[1].Substring(0, 2).TrimStart('0') + "." + pars[1].Substring(2, 2); ;
             // The version field "0102" becomes "1.02": leading zeros of the major part are trimmed
             // and the minor part is kept as two digits.
-            _isinterface = pars[0].Substring(3) == "X";
         }
 
         /// <summary>
